@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GUIFramework
+{
+    /// <summary>
+    /// Holds no members, so adding it to an object changes no behaviour.
+    /// </summary>
+    public class GuiStepper : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Splatform
+{
+    public interface ILateDestroyComponent
+    {
+        void OnLateDestroy();
+    }
+}

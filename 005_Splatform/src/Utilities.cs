@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Splatform
+{
+    public static class Utilities
+    {
+        public const int c_AddressSize = 8;
+    }
+}
