@@ -8,6 +8,7 @@ static class Program
     {
         ["splatform"] = SplatformExample.Run,
         ["softrefs"] = SoftRefsExample.Run,
+        ["steam"] = SteamExample.Run,
     };
 
     static int Main(string[] args)

@@ -20,11 +20,11 @@ namespace Splatform.Steam
 		public event ProfilePictureUpdatedHandler ProfilePictureUpdated;
 		public event ProfileDataUpdatedHandler ProfileDataUpdated;
 
-		public PlatformUserID PlatformUserID => new PlatformUserID(SteamPlatform.s_platform, (ulong)m_steamID, isPlatformService: true);
+		public PlatformUserID PlatformUserID => new PlatformUserID(SteamPlatform.s_platform, (ulong)m_steamID, zeroIsInvalid: true);
 
 		public PermissionResult CheckPermission(Permission permission)
 		{
-			return PermissionResult.Allow;
+			return PermissionResult.Granted;
 		}
 
 		internal SteamUserProfile(CSteamID steamID)
@@ -87,6 +87,7 @@ namespace Splatform.Steam
 			// After Apply the pixel data is dropped from CPU memory, so GetPixels on this texture
 			// would fail later.
 			m_avatar.Apply(updateMipmaps: true, makeNoLongerReadable: true);
+			m_profilePictureRetrieved = true;
 
 			ProfilePictureUpdated?.Invoke();
 		}
@@ -148,7 +149,7 @@ namespace Splatform.Steam
 				return;
 			}
 
-			if (loaded.m_iImage != m_avatarHandle)
+			if (loaded.m_iImage != SteamProfilePictureUtils.GetFriendAvatar(m_steamID, m_profilePictureResolutionPerAxis))
 			{
 				// Avatar loaded for a different resolution.
 				return;

@@ -21,7 +21,7 @@ namespace UnityEngine
         public Color[] UploadedPixels { get; private set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear = false)
         {
             this.width = width;
             this.height = height;
