@@ -9,6 +9,7 @@ static class Program
         ["splatform"] = SplatformExample.Run,
         ["softrefs"] = SoftRefsExample.Run,
         ["steam"] = SteamExample.Run,
+        ["gui"] = GuiExample.Run,
     };
 
     static int Main(string[] args)

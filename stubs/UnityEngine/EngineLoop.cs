@@ -187,6 +187,7 @@ namespace UnityEngine
     {
         public static bool isEditor => false;
         public static bool isPlaying => true;
+        public static bool isConsolePlatform => false;
         public static string version { get; set; } = "1.0";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static event Action<string, string, LogType> logMessageReceived;
