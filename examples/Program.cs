@@ -10,6 +10,7 @@ static class Program
         ["softrefs"] = SoftRefsExample.Run,
         ["steam"] = SteamExample.Run,
         ["gui"] = GuiExample.Run,
+        ["groundcontact"] = GroundContactExample.Run,
     };
 
     static int Main(string[] args)
