@@ -11,6 +11,7 @@ static class Program
         ["steam"] = SteamExample.Run,
         ["gui"] = GuiExample.Run,
         ["groundcontact"] = GroundContactExample.Run,
+        ["healthbarplus"] = HealthBarPlusExample.Run,
     };
 
     static int Main(string[] args)

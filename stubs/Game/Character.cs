@@ -30,6 +30,9 @@ public class Character : MonoBehaviour
         m_seman = new SEMan(this);
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public virtual string GetHoverName() => Localization.instance.Localize(m_name);
+
     public virtual bool IsPlayer() => false;
     public bool InLiquid() => m_liquidLevel > transform.position.y;
     public float GetLiquidLevel() => m_liquidLevel;
