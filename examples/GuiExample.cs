@@ -39,7 +39,7 @@ static class GuiExample
         Console.WriteLine($"gamepad selected item 4 of 5: scroll {dropdown.GetComponentInChildren<UnityEngine.UI.Scrollbar>().value}");
         dropdown.Hide();
         EngineLoop.Frame();
-        ZInput.Reset();
+        ZInput.instance?.Reset();
 
         var right = new AxisEventData(events) { moveDir = MoveDirection.Right };
         slider.OnMove(right);
@@ -48,7 +48,7 @@ static class GuiExample
         EngineLoop.Run(1f);
         slider.OnMove(right);
         Console.WriteLine($"slider after a 1 s hold: {slider.value}");
-        ZInput.Reset();
+        ZInput.instance?.Reset();
 
         SteamHost.BigPictureMode = true;
         field.OnSubmit(new BaseEventData(events));

@@ -12,6 +12,7 @@ static class Program
         ["gui"] = GuiExample.Run,
         ["groundcontact"] = GroundContactExample.Run,
         ["healthbarplus"] = HealthBarPlusExample.Run,
+        ["quanodex"] = QuanoDexExample.Run,
     };
 
     static int Main(string[] args)

@@ -1,14 +1,31 @@
-// Stand-in for the game's creatures and players: health, ground and air state, status effects
-// and skills, kept as plain state that the host and the game's callers change.
+// Stand-in for the game's creatures and players: health, ground and air state, status effects,
+// skills, inventory and equipment, kept as plain state that the host and the game's callers change.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class Character : MonoBehaviour
+public interface Hoverable
+{
+    string GetHoverText();
+    string GetHoverName();
+}
+
+public interface Interactable
+{
+    bool Interact(Humanoid user, bool hold, bool alt);
+    bool UseItem(Humanoid user, ItemDrop.ItemData item);
+}
+
+public class Character : MonoBehaviour, Hoverable
 {
     public string m_name = "";
     public float m_health = 100f;
     protected float m_currentHealth = -1f;
+    protected ZNetView m_nview;
+    protected bool m_dead;
+    protected int m_level = 1;
 
     public bool m_groundContact;
     public Collider m_lowestContactCollider;
@@ -28,22 +45,57 @@ public class Character : MonoBehaviour
     protected virtual void Awake()
     {
         m_seman = new SEMan(this);
+        m_nview = GetComponent<ZNetView>();
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    protected virtual void Update()
+    {
+        m_seman.Update(Time.deltaTime);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual string GetHoverName() => Localization.instance.Localize(m_name);
+    public virtual string GetHoverText() => GetHoverName();
 
     public virtual bool IsPlayer() => false;
     public bool InLiquid() => m_liquidLevel > transform.position.y;
     public float GetLiquidLevel() => m_liquidLevel;
+    public SEMan GetSEMan() => m_seman;
+    public bool IsDead() => m_dead;
+    public int GetLevel() => m_level;
+    public void SetLevel(int level) => m_level = level;
+    public ZDOID GetZDOID() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetMaxHealth() => m_health;
-    public float GetHealth() => m_currentHealth < 0f ? m_health : m_currentHealth;
+    public float GetHealth() => m_currentHealth < 0f ? GetMaxHealth() : m_currentHealth;
     public void SetHealth(float health) => m_currentHealth = Mathf.Clamp(health, 0f, GetMaxHealth());
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
+        RPC_Damage(ZNet.GetUID(), hit);
+    }
+
+    /// <summary>The hit as it arrives: status effects see it, resistances apply, health goes down.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void RPC_Damage(long sender, HitData hit)
+    {
+        if (m_dead) return;
+        m_seman.OnDamaged(hit, hit.GetAttacker());
+        var mods = new HitData.DamageModifiers();
+        m_seman.ModifyDamageMods(ref mods);
+        hit.m_damage.ApplyResistance(mods);
         SetHealth(GetHealth() - hit.GetTotalDamage());
+        if (GetHealth() <= 0f) OnDeath();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected virtual void OnDeath()
+    {
+        m_dead = true;
+        if (ZNetScene.instance != null) ZNetScene.instance.Destroy(gameObject);
+        else Destroy(gameObject);
     }
 
     public void ResetGroundContact()
@@ -55,14 +107,113 @@ public class Character : MonoBehaviour
     }
 }
 
-public class Player : Character
+public class Humanoid : Character
+{
+    protected Inventory m_inventory = new Inventory("Inventory", null, 8, 4);
+    /// <summary>Whether the humanoid is swinging an attack; the host sets it.</summary>
+    public bool m_attacking;
+
+    public Inventory GetInventory() => m_inventory;
+    public bool InAttack() => m_attacking;
+
+    /// <summary>Uses an item as the inventory does: equippable items are equipped or unequipped.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UseItem(Inventory inventory, ItemDrop.ItemData item, bool fromInventoryGui)
+    {
+        if (inventory == null) inventory = m_inventory;
+        if (!inventory.ContainsItem(item) || !item.IsEquipable()) return;
+        if (item.m_equipped) UnequipItem(item);
+        else EquipItem(item);
+    }
+
+    public bool EquipItem(ItemDrop.ItemData item)
+    {
+        if (item == null || item.m_equipped) return false;
+        item.m_equipped = true;
+        if (item.m_shared.m_equipStatusEffect != null) m_seman.AddStatusEffect(item.m_shared.m_equipStatusEffect);
+        return true;
+    }
+
+    public void UnequipItem(ItemDrop.ItemData item)
+    {
+        if (item == null || !item.m_equipped) return;
+        item.m_equipped = false;
+        if (item.m_shared.m_equipStatusEffect != null) m_seman.RemoveStatusEffect(item.m_shared.m_equipStatusEffect.NameHash());
+    }
+}
+
+public class Player : Humanoid
 {
     public static Player m_localPlayer;
-    protected Skills m_skills = new Skills();
+    static readonly List<Player> s_players = new List<Player>();
+    static long s_nextPlayerID = 1000;
 
+    protected Skills m_skills;
+    public Dictionary<string, string> m_customData = new Dictionary<string, string>();
+    public float m_baseHP = 25f;
+    public float m_baseStamina = 50f;
+    public float m_maxStamina = 100f;
+    public string m_emote = "";
+    long m_playerID;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        m_playerID = ++s_nextPlayerID;
+        s_players.Add(this);
+        m_skills = GetComponent<Skills>();
+        if (m_skills == null) m_skills = gameObject.AddComponent<Skills>();
+    }
+
+    void OnDestroy()
+    {
+        s_players.Remove(this);
+        if (m_localPlayer == (object)this) m_localPlayer = null;
+    }
+
+    public static List<Player> GetAllPlayers() => s_players.Where(p => p).ToList();
     public override bool IsPlayer() => true;
     public Skills GetSkills() => m_skills;
+    public long GetPlayerID() => m_playerID;
     public Collider GetLastGroundCollider() => m_lastGroundCollider;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public float GetMaxStamina() => m_maxStamina;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void GetTotalFoodValue(out float hp, out float stamina, out float eitr)
+    {
+        hp = m_baseHP;
+        stamina = m_baseStamina;
+        eitr = 0f;
+    }
+
+    /// <summary>The armour of what is worn: each equipped item's armour and its per-level gain.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public float GetBodyArmor() =>
+        m_inventory.GetEquippedItems().Sum(i => i.m_shared.m_armor + Math.Max(0, i.m_quality - 1) * i.m_shared.m_armorPerLevel);
+
+    /// <summary>Tells the player something; the message HUD keeps it.</summary>
+    public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
+    {
+        MessageHud.instance?.ShowMessage(type, msg, amount, icon);
+    }
+
+    public void StartEmote(string emote) => m_emote = emote;
+    public bool IsTeleportable() => m_inventory.IsTeleportable();
+
+    public bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)
+    {
+        transform.position = pos;
+        transform.rotation = rot;
+        return true;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void OnSpawned()
+    {
+        m_emote = "";
+    }
 }
 
 public static class Terminal

@@ -1,4 +1,8 @@
-// Stand-in for the game's main menu: its version label.
+// Stand-in for the game's menus and HUD: the main menu's version label, messages to the player,
+// the HUD and inventory panels, the profile's spawn points and the game's start.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,5 +28,104 @@ public class FejdStartup : MonoBehaviour
             m_versionLabel = label.GetComponent<Text>();
         }
         m_versionLabel.text = "Version " + GameVersion + "@" + Build;
+    }
+}
+
+public class MessageHud : MonoBehaviour
+{
+    public enum MessageType { TopLeft = 1, Center = 2 }
+    public static MessageHud instance;
+    /// <summary>Everything shown to the player, oldest first.</summary>
+    public readonly List<string> m_messages = new List<string>();
+
+    void Awake() { instance = this; }
+
+    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null)
+    {
+        m_messages.Add(Localization.instance.Localize(text));
+    }
+}
+
+public class Hud : MonoBehaviour
+{
+    public static Hud instance;
+    public GameObject m_rootObject;
+
+    void Awake()
+    {
+        instance = this;
+        if (m_rootObject == null)
+        {
+            m_rootObject = new GameObject("hudroot", typeof(RectTransform));
+            m_rootObject.transform.SetParent(transform, false);
+        }
+    }
+}
+
+public class InventoryGui : MonoBehaviour
+{
+    public static InventoryGui instance;
+    public TMP_Text m_weight;
+
+    void Awake()
+    {
+        instance = this;
+        if (m_weight == null)
+        {
+            var panel = new GameObject("Weight", typeof(RectTransform));
+            panel.transform.SetParent(transform, false);
+            var text = new GameObject("weight_text", typeof(RectTransform), typeof(TextMeshProUGUI));
+            text.transform.SetParent(panel.transform, false);
+            m_weight = text.GetComponent<TMP_Text>();
+        }
+    }
+}
+
+public class TextInput : MonoBehaviour
+{
+    public static TextInput instance;
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool IsVisible() => false;
+}
+
+public class StoreGui : MonoBehaviour
+{
+    public static StoreGui instance;
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool IsVisible() => false;
+}
+
+public class PlayerProfile
+{
+    Vector3? m_customSpawnPoint;
+    Vector3 m_homePoint;
+
+    public bool HaveCustomSpawnPoint() => m_customSpawnPoint.HasValue;
+    public Vector3 GetCustomSpawnPoint() => m_customSpawnPoint ?? Vector3.zero;
+    public void SetCustomSpawnPoint(Vector3 point) => m_customSpawnPoint = point;
+    public void ClearCustomSpawnPoint() => m_customSpawnPoint = null;
+    public Vector3 GetHomePoint() => m_homePoint;
+    public void SetHomePoint(Vector3 point) => m_homePoint = point;
+}
+
+public class Game : MonoBehaviour
+{
+    public static Game instance;
+    PlayerProfile m_playerProfile = new PlayerProfile();
+
+    void Awake() { instance = this; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Start() { }
+
+    public PlayerProfile GetPlayerProfile() => m_playerProfile;
+
+    /// <summary>Brings the local player into the world.</summary>
+    public Player SpawnPlayer(Vector3 spawnPoint)
+    {
+        var player = Instantiate(ZNetScene.instance.GetPrefab("Player"), spawnPoint, Quaternion.identity).GetComponent<Player>();
+        Player.m_localPlayer = player;
+        player.OnSpawned();
+        return player;
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the game's world: one call starts a small single-process world with the content
-// that the project names.
-using System.Collections.Generic;
+// Stand-in for the game's world: one call starts a small single-process world (a server whose only
+// player is this process) with the content that the project names.
+using System;
 using UnityEngine;
 
 public static class World
@@ -12,33 +12,74 @@ public static class World
     {
         PrefabRoot = new GameObject("Prefabs");
         PrefabRoot.SetActive(false);
+        new GameObject("_ZNet", typeof(ZNet));
+        new ZoneSystem();
         var scene = new GameObject("_NetScene", typeof(ZNetScene)).GetComponent<ZNetScene>();
         var words = Localization.instance;
+
         foreach (var (name, word, health) in new[] { ("Boar", "Boar", 10f), ("Neck", "Neck", 5f), ("Greydwarf", "Greydwarf", 40f) })
         {
-            var creature = Prefab(name, typeof(Character));
-            creature.GetComponent<Character>().m_name = "$enemy_" + name.ToLowerInvariant();
-            creature.GetComponent<Character>().m_health = health;
+            var creature = Prefab(name, typeof(ZNetView), typeof(Character)).GetComponent<Character>();
+            creature.m_name = "$enemy_" + name.ToLowerInvariant();
+            creature.m_health = health;
             words.AddWord("enemy_" + name.ToLowerInvariant(), word);
-            scene.m_prefabs.Add(creature);
+            scene.m_prefabs.Add(creature.gameObject);
         }
+        var player = Prefab("Player", typeof(ZNetView), typeof(Player), typeof(VisEquipment));
+        var hand = new GameObject("RightHand_Attach");
+        hand.transform.SetParent(player.transform, false);
+        player.GetComponent<VisEquipment>().m_rightHand = hand.transform;
+        scene.m_prefabs.Add(player);
+        foreach (var (name, word) in new[] { ("piece_workbench", "Workbench"), ("piece_cauldron", "Cauldron") })
+        {
+            Prefab(name, typeof(CraftingStation)).GetComponent<CraftingStation>().m_name = "$" + name;
+            scene.m_prefabs.Add(PrefabRoot.transform.Find(name).gameObject);
+            words.AddWord(name, word);
+        }
+
+        var dbObject = new GameObject("_ObjectDB");
+        dbObject.SetActive(false);
+        var db = dbObject.AddComponent<ObjectDB>();
+        var types = ItemDrop.ItemData.ItemType.Material;
+        foreach (var (name, word, type, stack) in new[]
+        {
+            ("Coins", "Coins", types, 999), ("TrophyBoar", "Boar trophy", ItemDrop.ItemData.ItemType.Trophy, 20),
+            ("Stone", "Stone", types, 50), ("SurtlingCore", "Surtling core", types, 20),
+            ("SwordCheat", "Cheat sword", ItemDrop.ItemData.ItemType.OneHandedWeapon, 1), ("Hammer", "Hammer", ItemDrop.ItemData.ItemType.Tool, 1),
+        })
+        {
+            var item = Prefab(name, typeof(ItemDrop), typeof(ZNetView)).GetComponent<ItemDrop>();
+            var key = "item_" + name.ToLowerInvariant();
+            item.m_itemData.m_shared.m_name = "$" + key;
+            item.m_itemData.m_shared.m_itemType = type;
+            item.m_itemData.m_shared.m_maxStackSize = stack;
+            item.m_itemData.m_dropPrefab = item.gameObject;
+            words.AddWord(key, word);
+            db.m_items.Add(item.gameObject);
+            scene.m_prefabs.Add(item.gameObject);
+        }
+        db.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = Prefab("_HammerPieceTable", typeof(PieceTable)).GetComponent<PieceTable>();
+        foreach (var name in new[] { "GP_Moder", "Rested" })
+        {
+            var se = ScriptableObject.CreateInstance<StatusEffect>();
+            se.name = name;
+            se.m_name = "$se_" + name.ToLowerInvariant();
+            db.m_StatusEffects.Add(se);
+        }
+        dbObject.SetActive(true);
+
+        new GameObject("_GameMain", typeof(Game), typeof(MessageHud));
+        var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas));
+        new GameObject("hud", typeof(RectTransform), typeof(Hud)).transform.SetParent(gui.transform, false);
+        new GameObject("Inventory_screen", typeof(RectTransform), typeof(InventoryGui)).transform.SetParent(gui.transform, false);
     }
 
     /// <summary>A template object under the prefab root, with the components given.</summary>
-    public static GameObject Prefab(string name, params System.Type[] components)
+    public static GameObject Prefab(string name, params Type[] components)
     {
-        var prefab = new GameObject(name, components);
+        var prefab = new GameObject(name);
         prefab.transform.SetParent(PrefabRoot.transform, false);
+        foreach (var component in components) prefab.AddComponent(component);
         return prefab;
     }
-}
-
-public class ZNetScene : MonoBehaviour
-{
-    public static ZNetScene instance;
-    public List<GameObject> m_prefabs = new List<GameObject>();
-
-    void Awake() { instance = this; }
-
-    public GameObject GetPrefab(string name) => m_prefabs.Find(p => p && p.name == name);
 }

@@ -31,7 +31,7 @@ public class ZInput
     /// <summary>True during the frame after the host released the button.</summary>
     public static bool GetButtonUp(string name) => s_releasedAfterFrame.TryGetValue(name, out var frame) && frame + 1 == Time.frameCount;
 
-    public static void Reset()
+    public void Reset()
     {
         s_keys.Clear();
         s_buttons.Clear();

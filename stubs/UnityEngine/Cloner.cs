@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         const BindingFlags c_fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
         {
             var root = original is Component c ? c.gameObject : original as GameObject;
             if (root == null)
@@ -28,7 +28,9 @@ namespace UnityEngine
             rootCopy.name = root.name + "(Clone)";
             foreach (var pair in map.ToList())
                 if (pair.Key is Component oc) CopyFields(oc, pair.Value, typeof(Component), map);
-            if (parent != null) rootCopy.transform.SetParent(parent, false);
+            if (parent != null) rootCopy.transform.SetParent(parent, worldSpace);
+            if (position.HasValue) rootCopy.transform.position = position.Value;
+            if (rotation.HasValue) rootCopy.transform.rotation = rotation.Value;
             if (rootCopy.activeInHierarchy) Wake(rootCopy);
             return (Object)map[original];
         }
@@ -46,7 +48,7 @@ namespace UnityEngine
                 map[c] = cc;
             }
             foreach (var child in go.transform.m_children)
-                ((GameObject)CopyObjects(child.gameObject, map)).transform.SetParent(copy.transform, false);
+                CopyObjects(child.gameObject, map).transform.SetParent(copy.transform, false);
             return copy;
         }
 

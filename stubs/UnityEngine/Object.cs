@@ -34,22 +34,11 @@ namespace UnityEngine
 
         internal virtual void DestroyNow() { m_destroyed = true; }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = (T)Cloner.Clone(original, null);
-            var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var copy = Instantiate(original, position, rotation);
-            (copy is GameObject g ? g.transform : (copy as Component)?.transform)?.SetParent(parent, true);
-            return copy;
-        }
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, true, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, true, position, rotation);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object =>
@@ -83,12 +72,28 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            if (typeof(Transform).IsAssignableFrom(type)) return ReplaceTransform(type);
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             if (c is Behaviour b && activeInHierarchy) b.Wake();
             return c;
         }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        /// <summary>Adding a RectTransform takes the plain Transform's place, keeping its place in the hierarchy.</summary>
+        Transform ReplaceTransform(Type type)
+        {
+            var old = transform;
+            var t = (Transform)Activator.CreateInstance(type, true);
+            t.m_gameObject = this;
+            t.localPosition = old.localPosition; t.localRotation = old.localRotation; t.localScale = old.localScale;
+            t.m_parent = old.m_parent;
+            if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = t;
+            t.m_children.AddRange(old.m_children);
+            foreach (var child in old.m_children) child.m_parent = t;
+            m_components[0] = t;
+            return t;
+        }
 
         public T GetComponent<T>() => m_components.Where(c => !c.m_destroyed).OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => m_components.FirstOrDefault(c => !c.m_destroyed && type.IsInstanceOfType(c));

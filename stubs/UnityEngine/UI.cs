@@ -333,5 +333,14 @@ namespace UnityEngine.UI
     {
         public string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
+        public Font font { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+    }
+
+    public class Outline : UIBehaviour
+    {
+        public Color effectColor { get; set; }
+        public Vector2 effectDistance { get; set; }
     }
 }

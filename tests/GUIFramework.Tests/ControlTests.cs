@@ -17,7 +17,7 @@ public class ControlTests
     public ControlTests()
     {
         foreach (var t in Object.FindObjectsOfType<Transform>()) Object.DestroyImmediate(t.gameObject);
-        ZInput.Reset();
+        ZInput.instance?.Reset();
         ZInput.SetGamepadActive(false);
         SteamHost.BigPictureMode = false;
         SteamHost.RefuseGamepadTextInput = false;

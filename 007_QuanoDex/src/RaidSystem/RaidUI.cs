@@ -215,9 +215,9 @@ public static class RaidUI
 
     static void CreatePanel()
     {
-        GameObject panelPrefab = ZaltevoBundle.LoadAsset<GameObject>(PanelPath);
+        GameObject panelPrefab = ZaltevoRaids.Bundle.LoadAsset<GameObject>(PanelPath);
         // Both assets must load. If either is missing, _panel stays null.
-        _rowPrefab = ZaltevoBundle.LoadAsset<GameObject>(RowPath);
+        _rowPrefab = ZaltevoRaids.Bundle.LoadAsset<GameObject>(RowPath);
 
         if (panelPrefab == null)
         {
