@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
+using BepInEx.Logging;
+using QuanoDex.RaidSystem;
+using UnityEngine;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Does the host's part once for every test: BepInEx loads the installed plug-ins, the world starts, the player spawns.</summary>
+static class Host
+{
+    public static readonly List<string> Log = new List<string>();
+    static bool s_started;
+
+    class Listener : ILogListener
+    {
+        public void LogEvent(object sender, LogEventArgs e) => Log.Add(e.ToString());
+    }
+
+    public static Player Player => Player.m_localPlayer;
+
+    public static void Start()
+    {
+        if (s_started) return;
+        s_started = true;
+        Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "quanodex-" + Guid.NewGuid());
+        BepInEx.Logging.Logger.Listeners.Add(new Listener());
+        Application.logMessageReceived += (message, _, type) => Log.Add($"[{type}] {message}");
+        Chainloader.LoadPlugins(new[] { typeof(Jotunn.Main), typeof(Jewelcrafting.JewelcraftingPlugin), typeof(PvpOverhaul.PvpOverhaulPlugin),
+                typeof(SwimmingReworked.SwimmingReworkedPlugin), typeof(ComfortTweaks.ComfortTweaks) }
+            .Concat(typeof(ZaltevoRaids).Assembly.GetTypes()).ToArray());
+        // One PvP prefab lost its ItemDrop, as a broken bundle would have it.
+        UnityEngine.Object.DestroyImmediate(ZaltevoRaids.Bundle.LoadAsset<GameObject>("assets/pvpitems/pvpbows1.prefab").GetComponent<ItemDrop>());
+        World.Start();
+        Frames(10);
+        Game.instance.SpawnPlayer(new Vector3(0, 0, 0));
+        Frames(2);
+    }
+
+    public static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++) EngineLoop.Frame(0.1f);
+    }
+
+    public static GameObject Item(string name) => ObjectDB.instance.GetItemPrefab(name);
+}
