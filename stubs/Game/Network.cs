@@ -165,7 +165,7 @@ public class ZNet : MonoBehaviour
     {
         instance = this;
         new ZRoutedRpc();
-        new ZDOMan();
+        if (ZDOMan.instance == null) new ZDOMan();
     }
 
     void Update() => ZRoutedRpc.instance?.Deliver();

@@ -46,5 +46,10 @@ static class Host
         for (int i = 0; i < count; i++) EngineLoop.Frame(0.1f);
     }
 
+    static DateTime s_lastWrite = DateTime.UtcNow.AddHours(1);
+
+    /// <summary>Marks a file as written after every earlier edit, so the plug-in's poll sees it.</summary>
+    public static void Touch(string path) => File.SetLastWriteTimeUtc(path, s_lastWrite = s_lastWrite.AddMinutes(1));
+
     public static GameObject Item(string name) => ObjectDB.instance.GetItemPrefab(name);
 }

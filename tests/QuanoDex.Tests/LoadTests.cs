@@ -39,12 +39,12 @@ public class LoadTests
         var path = RaidConfigLoader.ConfigPath;
         var original = File.ReadAllText(path);
         File.WriteAllText(path, original.Replace("Épreuve de test", "Épreuve modifiée"));
-        File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddMinutes(1));
+        Host.Touch(path);
         Host.Frames(30);
         Assert.Equal("Épreuve modifiée", ZaltevoRaids.Config.trials["test_trial"].displayName);
 
         File.WriteAllText(path, original);
-        File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddMinutes(2));
+        Host.Touch(path);
         Host.Frames(30);
         Assert.Equal("Épreuve de test", ZaltevoRaids.Config.trials["test_trial"].displayName);
     }
