@@ -31,7 +31,7 @@ static class Host
         BepInEx.Logging.Logger.Listeners.Add(new Listener());
         Application.logMessageReceived += (message, _, type) => Log.Add($"[{type}] {message}");
         Chainloader.LoadPlugins(new[] { typeof(Jotunn.Main), typeof(Jewelcrafting.JewelcraftingPlugin), typeof(PvpOverhaul.PvpOverhaulPlugin),
-                typeof(SwimmingReworked.SwimmingReworkedPlugin), typeof(ComfortTweaks.ComfortTweaks) }
+                typeof(SwimmingReworked.SwimmingReworkedPlugin), typeof(ComfortTweaks.ComfortTweaks), typeof(Professions.Professions) }
             .Concat(typeof(ZaltevoRaids).Assembly.GetTypes()).ToArray());
         // One PvP prefab lost its ItemDrop, as a broken bundle would have it.
         UnityEngine.Object.DestroyImmediate(ZaltevoRaids.Bundle.LoadAsset<GameObject>("assets/pvpitems/pvpbows1.prefab").GetComponent<ItemDrop>());
