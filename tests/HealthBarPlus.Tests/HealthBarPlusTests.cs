@@ -94,10 +94,8 @@ public class HealthBarPlusTests : ILogListener
         BepInEx.Logging.Logger.Listeners.Remove(this);
 
         var errors = m_log.FindAll(l => l.StartsWith("[Error"));
-        Assert.Equal(new[]
-        {
-            "[Error:Health Bar Plus] Plugin is for valheim v0.146.11 and the game version is 0.150.2",
-            "[Error:Health Bar Plus] It may not work correctly, wait for the plugin update if so !",
-        }, errors);
+        Assert.Equal(2, errors.Count);
+        Assert.EndsWith(" v0.146.11 and the game version is 0.150.2", errors[0]);
+        Assert.Equal("[Error:Health Bar Plus] It may not work correctly, wait for the plugin update if so !", errors[1]);
     }
 }

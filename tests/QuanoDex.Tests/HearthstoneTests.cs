@@ -118,6 +118,24 @@ public class HearthstoneTests : IDisposable
     }
 
     [Fact]
+    public void DyingStopsTheChannelAndCostsNothing()
+    {
+        var other = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("Player")).GetComponent<Player>();
+        var stone = other.GetInventory().AddItem("PdfSimple", 1, 1, 0, 0L, "");
+        other.UseItem(other.GetInventory(), stone, true);
+        Host.Frames(10);
+        var hit = new HitData();
+        hit.m_damage.m_damage = 1000f;
+        other.Damage(hit);
+        Host.Frames(1);
+        Assert.False(other);
+        Assert.Equal(1, stone.m_stack);
+
+        Use("PdfZaltevo");
+        Assert.Equal("Canalisation de la Pierre de Foyer...", LastMessage);
+    }
+
+    [Fact]
     public void CooldownEffectComesBackAfterSpawning()
     {
         m_player.m_customData[Cooldown] = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 125).ToString();
