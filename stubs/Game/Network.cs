@@ -44,7 +44,6 @@ public class ZPackage
     public void SetPos(int pos) => m_stream.Position = pos;
 
     public void Write(int data) => m_writer.Write(data);
-    public void Write(uint data) => m_writer.Write(data);
     public void Write(long data) => m_writer.Write(data);
     public void Write(float data) => m_writer.Write(data);
     public void Write(bool data) => m_writer.Write(data);
@@ -52,10 +51,8 @@ public class ZPackage
     public void Write(byte[] data) { m_writer.Write(data.Length); m_writer.Write(data); }
     public void Write(ZPackage pkg) => Write(pkg.GetArray());
     public void Write(ZDOID id) { m_writer.Write(id.UserID); m_writer.Write(id.ID); }
-    public void Write(Vector3 v) { m_writer.Write(v.x); m_writer.Write(v.y); m_writer.Write(v.z); }
 
     public int ReadInt() => m_reader.ReadInt32();
-    public uint ReadUInt() => m_reader.ReadUInt32();
     public long ReadLong() => m_reader.ReadInt64();
     public float ReadSingle() => m_reader.ReadSingle();
     public bool ReadBool() => m_reader.ReadBoolean();
@@ -63,29 +60,26 @@ public class ZPackage
     public byte[] ReadByteArray() => m_reader.ReadBytes(m_reader.ReadInt32());
     public ZPackage ReadPackage() => new ZPackage(ReadByteArray());
     public ZDOID ReadZDOID() => new ZDOID(m_reader.ReadInt64(), m_reader.ReadUInt32());
-    public Vector3 ReadVector3() => new Vector3(m_reader.ReadSingle(), m_reader.ReadSingle(), m_reader.ReadSingle());
 
     internal void WriteObject(object value)
     {
         switch (value)
         {
             case int i: Write(i); break;
-            case uint u: Write(u); break;
             case long l: Write(l); break;
             case float f: Write(f); break;
             case bool b: Write(b); break;
             case string s: Write(s); break;
             case ZPackage p: Write(p); break;
             case ZDOID id: Write(id); break;
-            case Vector3 v: Write(v); break;
             default: throw new ArgumentException("Can't send a " + value?.GetType().Name);
         }
     }
 
     internal object ReadObject(Type type) =>
-        type == typeof(int) ? ReadInt() : type == typeof(uint) ? ReadUInt() : type == typeof(long) ? ReadLong() :
+        type == typeof(int) ? ReadInt() : type == typeof(long) ? ReadLong() :
         type == typeof(float) ? ReadSingle() : type == typeof(bool) ? ReadBool() : type == typeof(string) ? ReadString() :
-        type == typeof(ZPackage) ? ReadPackage() : type == typeof(ZDOID) ? ReadZDOID() : type == typeof(Vector3) ? (object)ReadVector3() :
+        type == typeof(ZPackage) ? ReadPackage() : type == typeof(ZDOID) ? (object)ReadZDOID() :
         throw new ArgumentException("Can't read a " + type.Name);
 }
 
@@ -196,13 +190,9 @@ public class ZDO
     T Get<T>(string name, T defaultValue) => m_values.TryGetValue(name, out var v) && v is T t ? t : defaultValue;
     public bool GetBool(string name, bool defaultValue = false) => Get(name, defaultValue);
     public int GetInt(string name, int defaultValue = 0) => Get(name, defaultValue);
-    public long GetLong(string name, long defaultValue = 0L) => Get(name, defaultValue);
-    public float GetFloat(string name, float defaultValue = 0f) => Get(name, defaultValue);
     public string GetString(string name, string defaultValue = "") => Get(name, defaultValue);
     public void Set(string name, bool value) => m_values[name] = value;
     public void Set(string name, int value) => m_values[name] = value;
-    public void Set(string name, long value) => m_values[name] = value;
-    public void Set(string name, float value) => m_values[name] = value;
     public void Set(string name, string value) => m_values[name] = value;
 
     public Vector3 GetPosition() => m_position;

@@ -106,7 +106,6 @@ namespace UnityEngine
                 .FirstOrDefault(t => t.Name == name && typeof(Object).IsAssignableFrom(t)) ?? throw new InvalidDataException("Unknown asset type " + name);
 
         public T LoadAsset<T>(string name) where T : Object => m_assets.TryGetValue(name, out var asset) ? asset as T : null;
-        public string[] GetAllAssetNames() => m_assets.Keys.ToArray();
     }
 
     public static class Input
@@ -119,8 +118,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random s_random = new System.Random(1);
-        public static void InitState(int seed) => s_random = new System.Random(seed);
+        static readonly System.Random s_random = new System.Random(1);
         public static float value => (float)s_random.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max <= min ? min : s_random.Next(min, max);

@@ -12,8 +12,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
     }
@@ -24,8 +22,6 @@ namespace UnityEngine
         internal readonly float m_seconds;
         public WaitForSeconds(float seconds) { m_seconds = seconds; }
     }
-    public class WaitForSecondsRealtime : WaitForSeconds { public WaitForSecondsRealtime(float seconds) : base(seconds) { } }
-    public class WaitForEndOfFrame : YieldInstruction { }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; set; }
@@ -40,7 +36,6 @@ namespace UnityEngine
         internal object m_wait;
         internal float m_waitUntil;
         internal bool m_stopped, m_done;
-        internal string m_invoke;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_stack.Push(routine); }
     }
 
@@ -89,33 +84,18 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopAll(MonoBehaviour owner, bool invokesOnly = false)
+        internal static void StopAll(MonoBehaviour owner)
         {
-            foreach (var c in s_coroutines.Where(c => c.m_owner == (object)owner && (!invokesOnly || c.m_invoke != null))) c.m_stopped = true;
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_coroutines.Any(c => c.m_owner == (object)owner && c.m_invoke == method && !c.m_stopped && !c.m_done);
-
-        internal static IEnumerator Delayed(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            yield return new WaitForSeconds(time);
-            do
-            {
-                owner.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(owner, null);
-                if (repeat >= 0) yield return new WaitForSeconds(repeat);
-            } while (repeat >= 0);
+            foreach (var c in s_coroutines.Where(c => c.m_owner == (object)owner)) c.m_stopped = true;
         }
 
         static bool Waiting(Coroutine c)
         {
             switch (c.m_wait)
             {
-                case WaitForSecondsRealtime w: return Time.unscaledTime < c.m_waitUntil;
                 case WaitForSeconds w: return Time.time < c.m_waitUntil;
                 case AsyncOperation op: return !op.isDone;
                 case Coroutine other: return !other.m_done && !other.m_stopped;
-                case CustomYieldInstruction custom: return custom.keepWaiting;
                 default: return false;
             }
         }
@@ -136,36 +116,13 @@ namespace UnityEngine
                 var y = top.Current;
                 if (y is IEnumerator nested) { c.m_stack.Push(nested); continue; }
                 c.m_wait = y;
-                if (y is WaitForSecondsRealtime r) c.m_waitUntil = Time.unscaledTime + r.m_seconds;
-                else if (y is WaitForSeconds w) c.m_waitUntil = Time.time + w.m_seconds;
+                if (y is WaitForSeconds w) c.m_waitUntil = Time.time + w.m_seconds;
                 if (c.m_stopped) break;
                 return;
             }
             c.m_done = true;
             s_coroutines.Remove(c);
         }
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -175,7 +132,6 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         static void Write(LogType type, object message)
         {
             Console.WriteLine(type == LogType.Log ? $"{message}" : $"{type}: {message}");
@@ -188,11 +144,7 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isConsolePlatform => false;
-        public static string version { get; set; } = "1.0";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static event Action<string, string, LogType> logMessageReceived;
         internal static void RaiseLog(string message, LogType type) => logMessageReceived?.Invoke(message, "", type);
     }
-
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
 }

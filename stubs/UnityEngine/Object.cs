@@ -40,7 +40,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, true, position, rotation);
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object =>
             GameObject.s_all.Where(g => g && g.activeInHierarchy).SelectMany(g => g.m_components).OfType<T>().Where(c => c).ToArray();
     }
@@ -207,11 +206,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(System.Collections.IEnumerator routine) => EngineLoop.Start(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_stopped = true; }
         public void StopAllCoroutines() => EngineLoop.StopAll(this);
-        public void Invoke(string methodName, float time) => EngineLoop.Start(this, EngineLoop.Delayed(this, methodName, time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.Start(this, EngineLoop.Delayed(this, methodName, time, repeatRate)).m_invoke = methodName;
-        public void CancelInvoke() => EngineLoop.StopAll(this, true);
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

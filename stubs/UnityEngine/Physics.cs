@@ -8,11 +8,7 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
 
-    public class Rigidbody : Component
-    {
-        public Vector3 velocity { get; set; }
-        public bool isKinematic { get; set; }
-    }
+    public class Rigidbody : Component { }
 
     public struct LayerMask
     {

@@ -40,8 +40,6 @@ namespace UnityEngine
 
         public Color[] GetPixels() { CheckReadable(); return (Color[])m_pixels.Clone(); }
         public void SetPixels(Color[] colors) { CheckReadable(); m_pixels = (Color[])colors.Clone(); }
-        public Color GetPixel(int x, int y) => m_pixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) => m_pixels[y * width + x] = c;
         public void Apply() => Apply(true, false);
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
         {

@@ -131,7 +131,6 @@ namespace UnityEngine.UI
         float m_value;
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public bool wholeNumbers { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public virtual float value
         {
@@ -139,7 +138,6 @@ namespace UnityEngine.UI
             set
             {
                 var v = Mathf.Clamp(value, minValue, maxValue);
-                if (wholeNumbers) v = Mathf.Round(v);
                 if (v == m_value) return;
                 m_value = v;
                 onValueChanged.Invoke(v);
