@@ -26,7 +26,8 @@ static class SplatformExample
         Console.WriteLine($"platform: {PlatformManager.DistributionPlatform.Platform}, user: {PlatformManager.DistributionPlatform.LocalUser.PlatformUserID}");
         Console.WriteLine($"config AvatarSizes: {string.Join(",", config.GetUIntArray("avatarsizes", null))}, offline: {config.GetBool("OFFLINE", true)}");
 
-        var worker = new Thread(() => CallbackManager.InvokeOnMainThread(() => Console.WriteLine($"posted work ran on the main thread: {Environment.CurrentManagedThreadId == 1}")));
+        var mainThread = Environment.CurrentManagedThreadId;
+        var worker = new Thread(() => CallbackManager.InvokeOnMainThread(() => Console.WriteLine($"posted work ran on the main thread: {Environment.CurrentManagedThreadId == mainThread}")));
         worker.Start();
         worker.Join();
         EngineLoop.Frame();
