@@ -18,7 +18,7 @@ public interface Interactable
     bool UseItem(Humanoid user, ItemDrop.ItemData item);
 }
 
-public class Character : MonoBehaviour, Hoverable
+public class Character : MonoBehaviour
 {
     public string m_name = "";
     public float m_health = 100f;
@@ -55,7 +55,6 @@ public class Character : MonoBehaviour, Hoverable
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual string GetHoverName() => Localization.instance.Localize(m_name);
-    public virtual string GetHoverText() => GetHoverName();
 
     public virtual bool IsPlayer() => false;
     public bool InLiquid() => m_liquidLevel > transform.position.y;

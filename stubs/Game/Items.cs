@@ -119,7 +119,6 @@ public class Inventory
     public List<ItemDrop.ItemData> GetEquippedItems() => m_inventory.Where(i => i.m_equipped).ToList();
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
     public int CountItems(string name) => m_inventory.Where(i => i.m_dropPrefab != null && i.m_dropPrefab.name == name).Sum(i => i.m_stack);
-    public bool HaveEmptySlot() => m_inventory.Count < m_width * m_height;
     public bool IsTeleportable() => m_inventory.All(i => i.m_shared.m_teleportable);
 
     /// <summary>Adds a stack of the named item, filling stacks already there first; null when it does not fit.</summary>

@@ -26,7 +26,6 @@ public class StatusEffect : ScriptableObject
     public virtual void Setup(Character character) => m_character = character;
     public virtual void UpdateStatusEffect(float dt) => m_time += dt;
     public virtual bool IsDone() => m_ttl > 0f && m_time > m_ttl;
-    public float GetRemaningTime() => m_ttl - m_time;
     public void ResetTime() => m_time = 0f;
 
     public virtual void ModifyFallDamage(float baseDamage, ref float damage) { }

@@ -32,19 +32,20 @@ public static class World
         scene.m_prefabs.Add(player);
         foreach (var (name, word) in new[] { ("piece_workbench", "Workbench"), ("piece_cauldron", "Cauldron") })
         {
-            Prefab(name, typeof(CraftingStation)).GetComponent<CraftingStation>().m_name = "$" + name;
-            scene.m_prefabs.Add(PrefabRoot.transform.Find(name).gameObject);
+            var station = Prefab(name, typeof(CraftingStation));
+            station.GetComponent<CraftingStation>().m_name = "$" + name;
+            scene.m_prefabs.Add(station);
             words.AddWord(name, word);
         }
 
         var dbObject = new GameObject("_ObjectDB");
         dbObject.SetActive(false);
         var db = dbObject.AddComponent<ObjectDB>();
-        var types = ItemDrop.ItemData.ItemType.Material;
+        var material = ItemDrop.ItemData.ItemType.Material;
         foreach (var (name, word, type, stack) in new[]
         {
-            ("Coins", "Coins", types, 999), ("TrophyBoar", "Boar trophy", ItemDrop.ItemData.ItemType.Trophy, 20),
-            ("Stone", "Stone", types, 50), ("SurtlingCore", "Surtling core", types, 20),
+            ("Coins", "Coins", material, 999), ("TrophyBoar", "Boar trophy", ItemDrop.ItemData.ItemType.Trophy, 20),
+            ("Stone", "Stone", material, 50), ("SurtlingCore", "Surtling core", material, 20),
             ("SwordCheat", "Cheat sword", ItemDrop.ItemData.ItemType.OneHandedWeapon, 1), ("Hammer", "Hammer", ItemDrop.ItemData.ItemType.Tool, 1),
         })
         {

@@ -50,7 +50,6 @@ namespace Steamworks
             return callback;
         }
 
-        public void Unregister() => s_registered.Remove(this);
         internal static void Dispatch(T param) { foreach (var c in s_registered.ToArray()) c.m_func(param); }
     }
 
