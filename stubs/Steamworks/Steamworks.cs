@@ -1,7 +1,8 @@
-// Stand-in for the Steamworks API: users, names and avatars, the gamepad text keyboard and callbacks,
+// Stand-in for the Steamworks API: users, names, avatars, friends and blocked users, the gamepad text keyboard and callbacks,
 // all kept in this process and set up by the host through SteamHost.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Steamworks
 {
@@ -33,6 +34,16 @@ namespace Steamworks
         public uint m_unSubmittedText;
     }
 
+    public struct PersonaStateChange_t
+    {
+        public ulong m_ulSteamID;
+        public EPersonaChange m_nChangeFlags;
+    }
+
+    [Flags] public enum EPersonaChange { k_EPersonaChangeRelationshipChanged = 0x0200 }
+    [Flags] public enum EFriendFlags { k_EFriendFlagImmediate = 0x04 }
+    public enum EFriendRelationship { k_EFriendRelationshipNone = 0, k_EFriendRelationshipBlocked = 1, k_EFriendRelationshipFriend = 3, k_EFriendRelationshipIgnored = 5 }
+
     public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal, k_EGamepadTextInputModePassword }
     public enum EGamepadTextInputLineMode { k_EGamepadTextInputLineModeSingleLine, k_EGamepadTextInputLineModeMultipleLines }
 
@@ -50,6 +61,8 @@ namespace Steamworks
             return callback;
         }
 
+        public void Dispose() => s_registered.Remove(this);
+
         internal static void Dispatch(T param) { foreach (var c in s_registered.ToArray()) c.m_func(param); }
     }
 
@@ -64,10 +77,11 @@ namespace Steamworks
         }
     }
 
-    /// <summary>The host's side of Steam: users, avatars and the gamepad keyboard.</summary>
+    /// <summary>The host's side of Steam: users, avatars, the local user's relationships and the gamepad keyboard.</summary>
     public static class SteamHost
     {
         internal static readonly Dictionary<ulong, string> s_names = new Dictionary<ulong, string>();
+        internal static readonly Dictionary<ulong, EFriendRelationship> s_relationships = new Dictionary<ulong, EFriendRelationship>();
         internal static readonly Dictionary<(ulong, int), int> s_avatars = new Dictionary<(ulong, int), int>();
         internal static readonly Dictionary<int, (uint width, uint height, byte[] rgba)> s_images = new Dictionary<int, (uint, uint, byte[])>();
         internal static readonly HashSet<int> s_loading = new HashSet<int>();
@@ -80,6 +94,16 @@ namespace Steamworks
         internal static string s_enteredText = "";
 
         public static void SetUser(ulong steamID, string personaName) => s_names[steamID] = personaName;
+
+        /// <summary>Sets the local user's relationship with a user; Steam reports the change at the next RunCallbacks.</summary>
+        public static void SetRelationship(ulong steamID, EFriendRelationship relationship)
+        {
+            s_relationships[steamID] = relationship;
+            SteamAPI.s_pending.Enqueue(() => Callback<PersonaStateChange_t>.Dispatch(new PersonaStateChange_t
+            {
+                m_ulSteamID = steamID, m_nChangeFlags = EPersonaChange.k_EPersonaChangeRelationshipChanged
+            }));
+        }
 
         /// <summary>Gives a user an avatar of the size (32, 64 or 184) as RGBA rows, top row first.</summary>
         public static int SetAvatar(ulong steamID, int size, uint width, uint height, byte[] rgba, bool loading = false)
@@ -119,6 +143,12 @@ namespace Steamworks
     {
         public static string GetFriendPersonaName(CSteamID steamIDFriend) =>
             SteamHost.s_names.TryGetValue(steamIDFriend.m_SteamID, out var name) ? name : "[unknown]";
+        public static EFriendRelationship GetFriendRelationship(CSteamID steamIDFriend) =>
+            SteamHost.s_relationships.TryGetValue(steamIDFriend.m_SteamID, out var relationship) ? relationship : EFriendRelationship.k_EFriendRelationshipNone;
+        // Immediate friends are the only flag asked for.
+        public static int GetFriendCount(EFriendFlags iFriendFlags) => Friends().Count;
+        public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) => new CSteamID(Friends()[iFriend]);
+        static List<ulong> Friends() => SteamHost.s_relationships.Where(r => r.Value == EFriendRelationship.k_EFriendRelationshipFriend).Select(r => r.Key).ToList();
         public static int GetSmallFriendAvatar(CSteamID steamIDFriend) => Avatar(steamIDFriend, 32);
         public static int GetMediumFriendAvatar(CSteamID steamIDFriend) => Avatar(steamIDFriend, 64);
         public static int GetLargeFriendAvatar(CSteamID steamIDFriend) => Avatar(steamIDFriend, 184);

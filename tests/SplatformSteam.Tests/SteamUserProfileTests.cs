@@ -10,13 +10,21 @@ public class SteamUserProfileTests
     // A 2x3 avatar whose rows are 10, 20 and 30 in red, top row first.
     static byte[] Rows() => new byte[] { 10, 0, 0, 255, 10, 0, 0, 255, 20, 0, 0, 255, 20, 0, 0, 255, 30, 0, 0, 255, 30, 0, 0, 255 };
     static int[] RedRows(UnityEngine.Texture2D t) => t.UploadedPixels.Where((p, i) => i % 2 == 0).Select(p => (int)System.Math.Round(p.r * 255)).ToArray();
+    static PlatformUserID Steam(ulong id) => new PlatformUserID(SteamPlatform.s_platform, id);
+    readonly SteamRelationsProvider relations = new SteamRelationsProvider();
+
+    IUserProfile Profile(ulong id)
+    {
+        Assert.True(relations.TryGetUserProfile(Steam(id), out var profile));
+        return profile;
+    }
 
     [Fact]
     public void AvatarArrivesAfterLoadingFlippedAndMipMapped()
     {
         SteamHost.SetUser(101, "Ada");
         SteamHost.SetAvatar(101, 64, 2, 3, Rows(), loading: true);
-        var profile = new SteamUserProfile(new CSteamID(101));
+        var profile = Profile(101);
         int updates = 0;
         profile.ProfilePictureUpdated += () => updates++;
 
@@ -38,7 +46,7 @@ public class SteamUserProfileTests
     {
         SteamHost.SetAvatar(102, 32, 2, 3, Rows());
         SteamHost.SetAvatar(102, 64, 2, 3, Rows());
-        var profile = new SteamUserProfile(new CSteamID(102));
+        var profile = Profile(102);
         int updates = 0;
         profile.ProfilePictureUpdated += () => updates++;
         profile.RequestProfilePictureAsync(64);
@@ -46,7 +54,7 @@ public class SteamUserProfileTests
         profile.RequestProfilePictureAsync(60);
         Assert.Equal(1, updates);
         var texture = profile.ProfilePicture;
-        profile.Dispose();
+        relations.Dispose();
         Assert.Null(profile.ProfilePicture);
         UnityEngine.EngineLoop.Frame();
         Assert.False(texture);
@@ -55,14 +63,14 @@ public class SteamUserProfileTests
     [Fact]
     public void NoAvatarAndCallbacksForOtherUsersOrSizesAreIgnored()
     {
-        var none = new SteamUserProfile(new CSteamID(103));
+        var none = Profile(103);
         none.RequestProfilePictureAsync(184);
         Assert.Null(none.ProfilePicture);
 
         SteamHost.SetAvatar(104, 184, 2, 3, Rows(), loading: true);
         SteamHost.SetAvatar(105, 184, 2, 3, Rows(), loading: true);
         SteamHost.SetAvatar(104, 32, 2, 3, Rows(), loading: true);
-        var profile = new SteamUserProfile(new CSteamID(104));
+        var profile = Profile(104);
         profile.RequestProfilePictureAsync(184);
         SteamHost.FinishLoading(105, 184);
         SteamHost.FinishLoading(104, 32);
@@ -72,5 +80,39 @@ public class SteamUserProfileTests
         SteamHost.FinishLoading(104, 184);
         SteamAPI.RunCallbacks();
         Assert.NotNull(profile.ProfilePicture);
+    }
+
+    [Fact]
+    public void ProfilesAreHandedOutOnceAndOtherIDsRefused()
+    {
+        Assert.Same(Profile(106), Profile(106));
+        IUserProfile got = null;
+        relations.GetUserProfileAsync(Steam(106), p => got = p, null);
+        Assert.Same(Profile(106), got);
+
+        var reasons = new System.Collections.Generic.List<GetUserProfileFailReason>();
+        Assert.False(relations.TryGetUserProfile(new PlatformUserID("Xbox", 106), out _));
+        relations.GetUserProfileAsync(new PlatformUserID("Xbox", 106), null, (id, reason) => reasons.Add(reason));
+        relations.GetUserProfileAsync(Steam(0), null, (id, reason) => reasons.Add(reason));
+        Assert.Equal(new[] { GetUserProfileFailReason.DifferentPlatformsNotAvailable, GetUserProfileFailReason.InvalidID }, reasons);
+    }
+
+    [Fact]
+    public void FriendsAndBlockedUsersAreToldApartAndChangesReported()
+    {
+        int changes = 0;
+        relations.RelationsChanged += () => changes++;
+        SteamHost.SetRelationship(107, EFriendRelationship.k_EFriendRelationshipFriend);
+        SteamHost.SetRelationship(108, EFriendRelationship.k_EFriendRelationshipIgnored);
+        SteamAPI.RunCallbacks();
+
+        Assert.Equal(2, changes);
+        Assert.True(relations.IsFriend(Steam(107)));
+        Assert.False(relations.IsBlocked(Steam(107)));
+        Assert.False(relations.IsFriend(Steam(108)));
+        Assert.True(relations.IsBlocked(Steam(108)));
+        Assert.False(relations.IsFriend(new PlatformUserID("Xbox", 107)));
+        Assert.Contains(Steam(107), relations.GetFriends());
+        Assert.DoesNotContain(Steam(108), relations.GetFriends());
     }
 }
