@@ -108,9 +108,17 @@ public class Character : MonoBehaviour
 
 public class Humanoid : Character
 {
-    protected Inventory m_inventory = new Inventory("Inventory", null, 8, 4);
+    protected Inventory m_inventory;
+    protected ItemDrop.ItemData m_rightItem;
+    GameObject m_rightItemInstance;
     /// <summary>Whether the humanoid is swinging an attack; the host sets it.</summary>
     public bool m_attacking;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        m_inventory = new Inventory("Inventory", null, 8, 4);
+    }
 
     public Inventory GetInventory() => m_inventory;
     public bool InAttack() => m_attacking;
@@ -128,6 +136,16 @@ public class Humanoid : Character
     public bool EquipItem(ItemDrop.ItemData item)
     {
         if (item == null || item.m_equipped) return false;
+        if (item.m_shared.m_itemType is ItemDrop.ItemData.ItemType.OneHandedWeapon or ItemDrop.ItemData.ItemType.TwoHandedWeapon
+            or ItemDrop.ItemData.ItemType.Torch or ItemDrop.ItemData.ItemType.Tool)
+        {
+            // A weapon or tool takes the right hand, where its prefab is shown.
+            UnequipItem(m_rightItem);
+            m_rightItem = item;
+            var vis = GetComponent<VisEquipment>();
+            if (vis != null && item.m_dropPrefab != null)
+                m_rightItemInstance = vis.AttachItem(item.m_dropPrefab.name.GetStableHashCode(), item.m_variant, vis.m_rightHand);
+        }
         item.m_equipped = true;
         if (item.m_shared.m_equipStatusEffect != null) m_seman.AddStatusEffect(item.m_shared.m_equipStatusEffect);
         return true;
@@ -137,6 +155,11 @@ public class Humanoid : Character
     {
         if (item == null || !item.m_equipped) return;
         item.m_equipped = false;
+        if (item == m_rightItem)
+        {
+            m_rightItem = null;
+            if (m_rightItemInstance != null) Destroy(m_rightItemInstance);
+        }
         if (item.m_shared.m_equipStatusEffect != null) m_seman.RemoveStatusEffect(item.m_shared.m_equipStatusEffect.NameHash());
     }
 }
@@ -164,10 +187,13 @@ public class Player : Humanoid
         if (m_skills == null) m_skills = gameObject.AddComponent<Skills>();
     }
 
+    /// <summary>The local player's data goes to the profile when it dies or leaves the world.</summary>
     void OnDestroy()
     {
         s_players.Remove(this);
-        if (m_localPlayer == (object)this) m_localPlayer = null;
+        if (m_localPlayer != (object)this) return;
+        Game.instance?.GetPlayerProfile().SavePlayerData(this);
+        m_localPlayer = null;
     }
 
     public static List<Player> GetAllPlayers() => s_players.Where(p => p).ToList();
@@ -187,10 +213,12 @@ public class Player : Humanoid
         eitr = 0f;
     }
 
-    /// <summary>The armour of what is worn: each equipped item's armour and its per-level gain.</summary>
+    /// <summary>The armour of the armour pieces worn (helmet, chest, legs, shoulder): each one's armour and its per-level gain.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetBodyArmor() =>
-        m_inventory.GetEquippedItems().Sum(i => i.m_shared.m_armor + Math.Max(0, i.m_quality - 1) * i.m_shared.m_armorPerLevel);
+        m_inventory.GetEquippedItems().Where(i => i.m_shared.m_itemType is ItemDrop.ItemData.ItemType.Helmet or ItemDrop.ItemData.ItemType.Chest
+            or ItemDrop.ItemData.ItemType.Legs or ItemDrop.ItemData.ItemType.Shoulder)
+        .Sum(i => i.m_shared.m_armor + Math.Max(0, i.m_quality - 1) * i.m_shared.m_armorPerLevel);
 
     /// <summary>Tells the player something; the message HUD keeps it.</summary>
     public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)

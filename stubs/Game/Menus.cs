@@ -1,5 +1,5 @@
 // Stand-in for the game's menus and HUD: the main menu's version label, messages to the player,
-// the HUD and inventory panels, the profile's spawn points and the game's start.
+// the HUD and inventory panels, the profile's spawn points and player data, and the game's start.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using TMPro;
@@ -99,6 +99,14 @@ public class PlayerProfile
 {
     Vector3? m_customSpawnPoint;
     Vector3 m_homePoint;
+    Dictionary<string, string> m_playerData;
+
+    /// <summary>Keeps the player's data (its custom data) for the next spawn.</summary>
+    public void SavePlayerData(Player player) => m_playerData = new Dictionary<string, string>(player.m_customData);
+    public void LoadPlayerData(Player player)
+    {
+        if (m_playerData != null) player.m_customData = new Dictionary<string, string>(m_playerData);
+    }
 
     public bool HaveCustomSpawnPoint() => m_customSpawnPoint.HasValue;
     public Vector3 GetCustomSpawnPoint() => m_customSpawnPoint ?? Vector3.zero;
@@ -111,20 +119,22 @@ public class PlayerProfile
 public class Game : MonoBehaviour
 {
     public static Game instance;
-    PlayerProfile m_playerProfile = new PlayerProfile();
+    /// <summary>The character chosen at the main menu; it outlives each world.</summary>
+    static readonly PlayerProfile s_playerProfile = new PlayerProfile();
 
     void Awake() { instance = this; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Start() { }
 
-    public PlayerProfile GetPlayerProfile() => m_playerProfile;
+    public PlayerProfile GetPlayerProfile() => s_playerProfile;
 
     /// <summary>Brings the local player into the world.</summary>
     public Player SpawnPlayer(Vector3 spawnPoint)
     {
         var player = Instantiate(ZNetScene.instance.GetPrefab("Player"), spawnPoint, Quaternion.identity).GetComponent<Player>();
         Player.m_localPlayer = player;
+        s_playerProfile.LoadPlayerData(player);
         player.OnSpawned();
         return player;
     }

@@ -282,6 +282,12 @@ public class ZNetScene : MonoBehaviour
     internal void RemoveInstance(ZDO zdo) => m_instances.Remove(zdo.m_uid);
     public GameObject FindInstance(ZDOID id) => m_instances.TryGetValue(id, out var view) && view ? view.gameObject : null;
 
+    /// <summary>Destroys every networked object now, keeping their ZDOs.</summary>
+    internal void DestroyInstances()
+    {
+        foreach (var view in m_instances.Values.ToList()) UnityEngine.Object.DestroyImmediate(view ? view.gameObject : null);
+    }
+
     /// <summary>Destroys a networked object and its ZDO at the end of the frame.</summary>
     public void Destroy(GameObject go)
     {

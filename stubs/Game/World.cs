@@ -1,6 +1,7 @@
 // Stand-in for the game's world: one call starts a small single-process world (a server whose only
 // player is this process) with the content that the project names.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class World
@@ -8,14 +9,22 @@ public static class World
     /// <summary>Parent of the prefabs: inactive, so templates never wake.</summary>
     public static GameObject PrefabRoot { get; private set; }
 
+    static readonly List<GameObject> s_roots = new List<GameObject>();
+
     public static void Start()
     {
+        // A world started again replaces the last one, as loading the game's scene does: its network
+        // instances (the player leaving among them) and its objects go; the ZDOs stay.
+        ZNetScene.instance?.DestroyInstances();
+        foreach (var root in s_roots) UnityEngine.Object.DestroyImmediate(root);
+        s_roots.Clear();
         PrefabRoot = new GameObject("Prefabs");
         PrefabRoot.SetActive(false);
         new GameObject("_ZNet", typeof(ZNet));
         new ZoneSystem();
         var scene = new GameObject("_NetScene", typeof(ZNetScene)).GetComponent<ZNetScene>();
         var words = Localization.instance;
+        words.AddWord("KEY_Use", "E");
 
         foreach (var (name, word, health) in new[] { ("Boar", "Boar", 10f), ("Neck", "Neck", 5f), ("Greydwarf", "Greydwarf", 40f) })
         {
@@ -69,8 +78,9 @@ public static class World
         }
         dbObject.SetActive(true);
 
-        new GameObject("_GameMain", typeof(Game), typeof(MessageHud));
+        var game = new GameObject("_GameMain", typeof(Game), typeof(MessageHud));
         var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas));
+        s_roots.AddRange(new[] { PrefabRoot, ZNet.instance.gameObject, scene.gameObject, dbObject, game, gui });
         new GameObject("hud", typeof(RectTransform), typeof(Hud)).transform.SetParent(gui.transform, false);
         new GameObject("Inventory_screen", typeof(RectTransform), typeof(InventoryGui)).transform.SetParent(gui.transform, false);
     }

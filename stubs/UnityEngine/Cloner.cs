@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Instantiate: copies a hierarchy; references inside it point at the
-// copies, other engine objects are shared, other [Serializable] values, lists and arrays are copied.
+// copies, other engine objects are shared, other [Serializable] values, lists and arrays are copied;
+// events are copied without the listeners added from code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -74,6 +75,7 @@ namespace UnityEngine
             if (value == null) return null;
             if (map.TryGetValue(value, out var mapped)) return mapped;
             var type = value.GetType();
+            if (value is Events.UnityEventBase) return Activator.CreateInstance(type, true);
             if (value is Object || type.IsPrimitive || type.IsEnum || value is string || value is Delegate) return value;
             if (value is Array array)
             {

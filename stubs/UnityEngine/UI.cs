@@ -18,7 +18,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-    public class UnityEvent
+    /// <summary>Listeners added from code are not copied: an instantiated copy's event starts with none.</summary>
+    public abstract class UnityEventBase { }
+
+    public class UnityEvent : UnityEventBase
     {
         readonly List<Action> m_listeners = new List<Action>();
         public void AddListener(Action call) => m_listeners.Add(call);
@@ -27,7 +30,7 @@ namespace UnityEngine.Events
         public void Invoke() { foreach (var l in m_listeners.ToList()) l(); }
     }
 
-    public class UnityEvent<T>
+    public class UnityEvent<T> : UnityEventBase
     {
         readonly List<Action<T>> m_listeners = new List<Action<T>>();
         public void AddListener(Action<T> call) => m_listeners.Add(call);

@@ -22,10 +22,11 @@ public class HearthstoneTests : IDisposable
     {
         Host.Frames(120);
         Input.SetKey(KeyCode.W, false);
-        m_player.m_customData.Remove(Cooldown);
-        foreach (var se in m_player.GetSEMan().GetStatusEffects().ToList()) m_player.GetSEMan().RemoveStatusEffect(se.NameHash());
-        foreach (var item in m_player.GetInventory().GetAllItems().ToList()) m_player.GetInventory().RemoveItem(item);
-        m_player.transform.position = Vector3.zero;
+        var player = Host.Player;
+        player.m_customData.Remove(Cooldown);
+        foreach (var se in player.GetSEMan().GetStatusEffects().ToList()) player.GetSEMan().RemoveStatusEffect(se.NameHash());
+        foreach (var item in player.GetInventory().GetAllItems().ToList()) player.GetInventory().RemoveItem(item);
+        player.transform.position = Vector3.zero;
     }
 
     ItemDrop.ItemData Use(string stone)
@@ -122,6 +123,7 @@ public class HearthstoneTests : IDisposable
     {
         var other = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("Player")).GetComponent<Player>();
         var stone = other.GetInventory().AddItem("PdfSimple", 1, 1, 0, 0L, "");
+        Assert.Equal(0, m_player.GetInventory().CountItems("PdfSimple"));
         other.UseItem(other.GetInventory(), stone, true);
         Host.Frames(10);
         var hit = new HitData();
@@ -136,14 +138,15 @@ public class HearthstoneTests : IDisposable
     }
 
     [Fact]
-    public void CooldownEffectComesBackAfterSpawning()
+    public void CooldownEffectComesBackAfterRespawning()
     {
         m_player.m_customData[Cooldown] = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 125).ToString();
-        m_player.OnSpawned();
-        Host.Frames(5);
-        Assert.Empty(m_player.GetSEMan().GetStatusEffects());
+        m_player.m_customData["Zaltevo.Pdf.Type"] = "Simple";
+        var player = Host.Respawn();
+        Host.Frames(3);
+        Assert.Empty(player.GetSEMan().GetStatusEffects());
         Host.Frames(10);
-        var se = m_player.GetSEMan().GetStatusEffects().Single();
+        var se = player.GetSEMan().GetStatusEffects().Single();
         Assert.Equal("SE_ZaltevoPdfSimpleCooldown", se.name);
         Assert.InRange(se.m_ttl, 123f, 125f);
         Assert.StartsWith("Recharge restante : 2m ", se.m_tooltip);

@@ -35,10 +35,28 @@ static class Host
             .Concat(typeof(ZaltevoRaids).Assembly.GetTypes()).ToArray());
         // One PvP prefab lost its ItemDrop, as a broken bundle would have it.
         UnityEngine.Object.DestroyImmediate(ZaltevoRaids.Bundle.LoadAsset<GameObject>("assets/pvpitems/pvpbows1.prefab").GetComponent<ItemDrop>());
+        EnterWorld();
+    }
+
+    /// <summary>The world starts and the player spawns in it.</summary>
+    public static void EnterWorld()
+    {
         World.Start();
         Frames(10);
         Game.instance.SpawnPlayer(new Vector3(0, 0, 0));
         Frames(2);
+    }
+
+    /// <summary>The local player dies and the game spawns a new one.</summary>
+    public static Player Respawn()
+    {
+        var hit = new HitData();
+        hit.m_damage.m_damage = 100000f;
+        Player.Damage(hit);
+        Frames(1);
+        Game.instance.SpawnPlayer(Vector3.zero);
+        Frames(2);
+        return Player;
     }
 
     public static void Frames(int count)

@@ -130,7 +130,8 @@ public class JewelleryTests : IDisposable
         var miner = Wear("JC_Ring_Zaltevo_MINER_T1", quality: 3);
         m_player.GetTotalFoodValue(out hp, out _, out _);
         Assert.Equal(157.5f, hp, 3);
-        Assert.Equal(1f + 3f + 1f + 3f, m_player.GetBodyArmor());
+        Gear(ItemDrop.ItemData.ItemType.Chest).m_shared.m_armor = 20f;
+        Assert.Equal(20f + 1f + 3f, m_player.GetBodyArmor());
 
         var tooltip = miner.GetTooltip();
         Assert.EndsWith("\n<color=orange>Armure : 3</color>", tooltip);
@@ -259,15 +260,19 @@ public class JewelleryTests : IDisposable
         {
             var prefab = World.Prefab(name, typeof(ItemDrop));
             prefab.transform.localRotation = Quaternion.Euler(0f, 10f, 0f);
+            prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.TwoHandedWeapon;
             ObjectDB.instance.m_items.Add(prefab);
         }
         var vis = m_player.GetComponent<VisEquipment>();
-        var left = new GameObject("LeftHand").transform;
-        var turned = vis.AttachItem("JC_Reaper_Spear".GetStableHashCode(), 0, vis.m_rightHand);
-        var leftSpear = vis.AttachItem("JC_Reaper_Spear".GetStableHashCode(), 0, left);
-        var other = vis.AttachItem("SpearOther".GetStableHashCode(), 0, vis.m_rightHand);
-        Assert.Equal(180f, turned.transform.localEulerAngles.y, 2);
+        Wear("JC_Reaper_Spear");
+        var turned = vis.m_rightHand.Find("JC_Reaper_Spear(Clone)");
+        Assert.Equal(180f, turned.localEulerAngles.y, 2);
+        var leftSpear = vis.AttachItem("JC_Reaper_Spear".GetStableHashCode(), 0, new GameObject("LeftHand").transform);
         Assert.Equal(0f, leftSpear.transform.localEulerAngles.y, 2);
-        Assert.Equal(0f, other.transform.localEulerAngles.y, 2);
+
+        Wear("SpearOther");
+        Host.Frames(1);
+        Assert.False(turned);
+        Assert.Equal(0f, vis.m_rightHand.Find("SpearOther(Clone)").localEulerAngles.y, 2);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using HarmonyLib;
 using PvpOverhaul.API;
 using QuanoDex.RaidSystem;
 using UnityEngine;
@@ -60,10 +59,11 @@ public class LoadTests
         Assert.Equal(15, ObjectDB.instance.m_items.Count(i => i.name.StartsWith("Hel")));
         Assert.Equal(40f, PvpResilienceAPI.GetResilience(Host.Item("pvpsledgeths1").GetComponent<ItemDrop>().m_itemData));
 
-        var count = ObjectDB.instance.m_items.Count;
-        AccessTools.Method(typeof(ObjectDB), "Awake").Invoke(ObjectDB.instance, null);
-        Host.Frames(2);
-        Assert.Equal(count, ObjectDB.instance.m_items.Count);
+        ZNet.instance.Shutdown();
+        Host.EnterWorld();
+        var names = ObjectDB.instance.m_items.Select(i => i.name).ToList();
+        Assert.Equal(names.Distinct(), names);
+        Assert.Equal("piece_workbench: Stone 10/0, SurtlingCore 1/0", Recipe("PdfSimple"));
         Assert.DoesNotContain(Host.Log, l => l.Contains("already added"));
     }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using HarmonyLib;
 using Professions;
 using UnityEngine;
 using ProfessionsMod = Professions.Professions;
@@ -21,7 +20,7 @@ public class ProfessionsAndWeightTests : System.IDisposable
     public void Dispose()
     {
         ProfessionsMod.allowUnselect.Value = Professions.Toggle.On;
-        m_player.m_customData.Clear();
+        Host.Player.m_customData.Clear();
     }
 
     static void Click(Profession profession) =>
@@ -60,9 +59,9 @@ public class ProfessionsAndWeightTests : System.IDisposable
     }
 
     [Fact]
-    public void ButtonsAreWiredOnceWhenSkillsAwakeAgain()
+    public void ButtonsAreWiredOnceWhenANewPlayerSpawns()
     {
-        AccessTools.Method(typeof(Skills), "Awake").Invoke(m_player.GetSkills(), null);
+        Host.Respawn().GetSkills().GetSkill(Skills.SkillType.Pickaxes).m_level = 10f;
         Click(Profession.Mining);
         Assert.Equal(new[] { Profession.Mining }, Helper.getActiveProfessions());
     }

@@ -25,6 +25,7 @@ public class RaidTests : IDisposable
     public void Dispose()
     {
         RaidUI.Hide();
+        MessageHud.instance.m_messages.Clear();
         Localization.instance.SetLanguage("English");
         foreach (var item in m_player.GetInventory().GetAllItems().ToList()) m_player.GetInventory().RemoveItem(item);
     }
@@ -68,7 +69,7 @@ public class RaidTests : IDisposable
     public void TrialRunsWaveByWaveAndRewardsTheParticipant()
     {
         var altar = Altar();
-        Assert.Equal("Corbeau des Épreuves\n[<color=yellow><b>[KEY_Use]</b></color>] Ouvrir les épreuves", altar.GetHoverText());
+        Assert.Equal("Corbeau des Épreuves\n[<color=yellow><b>E</b></color>] Ouvrir les épreuves", altar.GetHoverText());
         Assert.True(altar.Interact(m_player, false, false));
         Assert.Equal("Chargement des épreuves depuis le serveur...", PanelText("Panel/DescriptionText"));
         RunUntil(() => Panel.Find("Panel/Scroll View/Viewport/TrialListRoot").childCount == 1, 2f);
@@ -173,21 +174,51 @@ public class RaidTests : IDisposable
     }
 
     [Fact]
+    public void EachTrialRowSelectsItsOwnTrial()
+    {
+        var trials = ZaltevoRaids.Config.altars["zaltevo_raids_raven_altar"].allowedTrials;
+        ZaltevoRaids.Config.trials["second_trial"] = new RaidTrialConfig { displayName = "Seconde épreuve", requiredItem = "Stone" };
+        trials.Add("second_trial");
+        try
+        {
+            Assert.True(Altar().Interact(m_player, false, false));
+            RunUntil(() => Panel.Find("Panel/Scroll View/Viewport/TrialListRoot").childCount == 2, 2f);
+            Panel.Find("Panel/Scroll View/Viewport/TrialListRoot/Trial_test_trial").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Épreuve de test", PanelText("Panel/TitleText"));
+            Panel.Find("Panel/Scroll View/Viewport/TrialListRoot/Trial_second_trial").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Seconde épreuve", PanelText("Panel/TitleText"));
+        }
+        finally
+        {
+            trials.Remove("second_trial");
+            ZaltevoRaids.Config.trials.Remove("second_trial");
+        }
+    }
+
+    [Fact]
     public void RewardsDropAtTheFeetWhenTheInventoryIsFull()
     {
-        m_player.GetInventory().AddItem("Stone", 50 * 32, 1, 0, 0L, "");
-        var pkg = new ZPackage();
-        pkg.Write(1);
-        pkg.Write(m_player.GetPlayerID());
-        pkg.Write(1);
-        pkg.Write("Coins");
-        pkg.Write(50);
-        pkg.SetPos(0);
-        RaidRewards.RPC_GiveRewards(ZNet.GetUID(), pkg);
-        var dropped = UnityEngine.Object.FindObjectsOfType<ItemDrop>().Single(i => i.name == "Coins(Clone)");
-        Assert.Equal(50, dropped.m_itemData.m_stack);
-        Assert.Equal(new Vector3(0f, 1f, 1f), dropped.transform.position);
-        UnityEngine.Object.Destroy(dropped.gameObject);
+        var trial = ZaltevoRaids.Config.trials["test_trial"];
+        var waves = trial.waves;
+        trial.waves = waves.Take(1).ToList();
+        try
+        {
+            OpenAndStart(Altar());
+            m_player.GetInventory().AddItem("Stone", 50 * 32, 1, 0, 0L, "");
+            RunUntil(() => Mobs().Length == 5, 20f);
+            KillAll();
+            RunUntil(() => Said("Épreuve réussie."), 10f);
+            Host.Frames(3);
+            var dropped = UnityEngine.Object.FindObjectsOfType<ItemDrop>().Single(i => i.name == "Coins(Clone)");
+            Assert.Equal(50, dropped.m_itemData.m_stack);
+            Assert.Equal(new Vector3(0f, 1f, 1f), dropped.transform.position);
+            Assert.Equal(0, m_player.GetInventory().CountItems("Coins"));
+            UnityEngine.Object.Destroy(dropped.gameObject);
+        }
+        finally
+        {
+            trial.waves = waves;
+        }
     }
 
     [Fact]
