@@ -113,9 +113,9 @@ namespace Splatform
                 throw new ArgumentNullException("Consume time slot callback cannot be null!");
             }
 
-            // A request is run synchronously when a slot is free, even if earlier requests are
-            // still queued. It can therefore overtake them.
-            if (IsTimeSlotAvailableNow())
+            // A request is run synchronously only when a slot is free and no earlier request is
+            // queued; otherwise it waits behind them.
+            if (m_timeSlotRequestQueue.Count == 0 && IsTimeSlotAvailableNow())
             {
                 ConsumeTimeSlot();
                 consumeTimeSlotCallback();

@@ -371,7 +371,7 @@ namespace QuanoDex
             mageEffect.m_icon = mageIcon;
             mageEffect.m_tooltip = "+10% aux skills de magie, +30% de regen d'eitr, +50 d'eitr max.";
             mageEffect.SetEitr(50f);
-            mageEffect.SetSkill(11f);
+            mageEffect.SetSkill(10f);
             mageEffect.SetRegenModifier(1.3f);
             mageShared.m_equipStatusEffect = mageEffect;
             ItemManager.Instance.AddItem(new CustomItem(mageNecklace, false, mageConfig));
@@ -1129,7 +1129,7 @@ namespace QuanoDex
             public override void ModifySkillLevel(Skills.SkillType skill, ref float value)
             {
                 // The flat skill bonus goes to Blood Magic and Elemental Magic only. The necklace
-                // passes 11.
+                // passes 10.
                 if (skill == Skills.SkillType.BloodMagic || skill == Skills.SkillType.ElementalMagic)
                     value += m_skillup;
             }

@@ -147,6 +147,14 @@ namespace UnityEngine.UI
             }
         }
         protected virtual void Update() { }
+
+        /// <summary>A left-to-right slider: Left and Right step a tenth of its range; Up and Down move the selection.</summary>
+        public override void OnMove(AxisEventData eventData)
+        {
+            if (eventData.moveDir == MoveDirection.Left) value -= (maxValue - minValue) * 0.1f;
+            else if (eventData.moveDir == MoveDirection.Right) value += (maxValue - minValue) * 0.1f;
+            else base.OnMove(eventData);
+        }
     }
 
     public class Scrollbar : Selectable

@@ -95,7 +95,7 @@ public class ControlTests
 
         slider.ShouldOverrideMoveSpeed = false;
         slider.OnMove(Move(MoveDirection.Right));
-        Assert.Equal(0f, slider.value);
+        Assert.Equal(10f, slider.value);
     }
 
     [Fact]
@@ -148,7 +148,7 @@ public class ControlTests
         SteamHost.DismissGamepadTextInput(true, "ab\rc");
         SteamAPI.RunCallbacks();
         Assert.Equal("a\nc", field.text);
-        Assert.Equal(new[] { "ab\rc" }, submitted);
+        Assert.Equal(new[] { "a\nc" }, submitted);
         Assert.Equal(new[] { VirtualKeyboardState.Open, VirtualKeyboardState.Submit, VirtualKeyboardState.Close }, states);
         Assert.False(GuiInputField.VirtualKeyboardOpen);
     }

@@ -68,14 +68,14 @@ public class JewelleryTests : IDisposable
         Wear("JC_Necklace_Zaltevo_Mage");
         var seman = m_player.GetSEMan();
 
-        float stamina = 10f, eitr = 10f, carry = 300f, speed = 5f, attackStamina = 20f, swim = 10f, magic = 0f;
+        float stamina = 10f, eitr = 10f, carry = 300f, speed = 5f, attackStamina = 20f, swim = 10f, magic = 20f;
         seman.ModifyStaminaRegen(ref stamina);
         seman.ModifyEitrRegen(ref eitr);
         seman.ModifyMaxCarryWeight(300f, ref carry);
         seman.ModifySpeed(5f, ref speed, m_player, Vector3.forward);
         seman.ModifyAttackStaminaUsage(20f, ref attackStamina);
         seman.ModifySkillLevel(Skills.SkillType.Swim, ref swim);
-        seman.ModifySkillLevel(Skills.SkillType.BloodMagic, ref magic);
+        seman.ModifySkillLevel(Skills.SkillType.ElementalMagic, ref magic);
         var hit = new HitData();
         hit.m_damage.m_pickaxe = 10f;
         hit.m_damage.m_slash = 10f;
@@ -87,7 +87,7 @@ public class JewelleryTests : IDisposable
         Assert.Equal(4.5f, speed, 3);
         Assert.Equal(10f, attackStamina, 3);
         Assert.Equal(35f, swim);
-        Assert.Equal(11f, magic);
+        Assert.Equal(30f, magic);
         Assert.Equal(10f * 1.03f * 1.5f * 1.08f, hit.m_damage.m_pickaxe, 3);
         Assert.Equal(10f * 1.03f * 1.5f, hit.m_damage.m_slash, 3);
 

@@ -244,11 +244,11 @@ public class RaidTests : IDisposable
     }
 
     [Fact]
-    public void NetworkShutdownAbortsTheRaidAndResetsPanelAndMusic()
+    public void NetworkShutdownEndsTheRaidAndResetsPanelAndMusic()
     {
         var altar = Altar();
         OpenAndStart(altar);
-        RunUntil(() => Mobs().Length == 5, 20f);
+        RunUntil(() => Said("Vague 1 lancée !"), 20f);
         altar.Interact(m_player, false, false);
         Assert.True(RaidUI.IsVisible());
 
@@ -265,5 +265,8 @@ public class RaidTests : IDisposable
         RaidManager.SendRaidMessage("reconnecté");
         Host.Frames(1);
         Assert.Equal("reconnecté", LastMessage);
+        Host.Frames(120);
+        Assert.False(Said("Vague 1 terminée."));
+        Assert.Empty(Mobs());
     }
 }

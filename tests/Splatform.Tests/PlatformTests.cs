@@ -154,7 +154,7 @@ public class PlatformValueTests
 public class RateLimiterTests
 {
     [Fact]
-    public void QueuesBeyondTheLimitAndReleasesOnePerUpdate()
+    public void QueuesBeyondTheLimitInOrderAndReleasesOnePerUpdate()
     {
         var limiter = new FineGrainedRateLimiter(new[] { new RateLimit(1, 0.2f) });
         var ran = new List<int>();
@@ -168,12 +168,14 @@ public class RateLimiterTests
         Assert.Single(ran);
 
         Thread.Sleep(300);
+        limiter.RequestTimeSlot(() => ran.Add(3));
+        Assert.Equal(new[] { 0 }, ran);
         limiter.Update();
         limiter.Update();
         Assert.Equal(new[] { 0, 1 }, ran);
 
         limiter.Dispose();
-        Assert.Equal(new[] { 0, 1, 2 }, ran);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, ran);
     }
 
     [Fact]

@@ -409,9 +409,8 @@ namespace GUIFramework
             }
 
             UpdateLabel();
-            // Listeners receive the raw keyboard text, not the validated m_Text.
-            onValueChanged?.Invoke(text);
-            OnInputSubmit?.Invoke(text);
+            onValueChanged?.Invoke(m_Text);
+            OnInputSubmit?.Invoke(m_Text);
         }
     }
 

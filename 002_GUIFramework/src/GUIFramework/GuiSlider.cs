@@ -47,9 +47,6 @@ namespace GUIFramework
                     value = Mathf.Clamp(value - stepSize, minValue, maxValue);
                     break;
             }
-
-            // The base handler still runs after the custom step, for its own move handling.
-            base.OnMove(eventData);
         }
 
         private bool IsBeingHeldDown()

@@ -102,7 +102,7 @@ namespace QuanoDex.RaidSystem
         private IEnumerator RunRaidSafely()
         {
             IEnumerator raid = RunRaid();
-            while (true)
+            while (!_finished)
             {
                 bool hasNext;
                 try
