@@ -51,33 +51,37 @@ namespace Splatform.Steam
 
 		public void GetUserProfileAsync(PlatformUserID userId, GetUserProfileCompletedHandler completedHandler, GetUserProfileFailedHandler failedHandler)
 		{
-			if (TryGetUserProfile(userId, out IUserProfile profile))
+			if (TryGetSteamID(userId, out CSteamID steamID, out GetUserProfileFailReason failReason))
 			{
-				completedHandler?.Invoke(profile);
+				completedHandler?.Invoke(GetOrCreateProfile(steamID));
 				return;
 			}
 
-			TryGetSteamID(userId, out _, out GetUserProfileFailReason failReason);
 			failedHandler?.Invoke(userId, failReason);
 		}
 
 		public bool TryGetUserProfile(PlatformUserID userId, out IUserProfile profile)
 		{
-			profile = null;
 			if (!TryGetSteamID(userId, out CSteamID steamID, out GetUserProfileFailReason failReason))
 			{
 				Logger.LogWarning($"{c_logHeader} No profile for user \"{userId}\": {failReason}");
+				profile = null;
 				return false;
 			}
 
-			if (!m_profiles.TryGetValue(steamID, out SteamUserProfile steamProfile))
+			profile = GetOrCreateProfile(steamID);
+			return true;
+		}
+
+		private SteamUserProfile GetOrCreateProfile(CSteamID steamID)
+		{
+			if (!m_profiles.TryGetValue(steamID, out SteamUserProfile profile))
 			{
-				steamProfile = new SteamUserProfile(steamID);
-				m_profiles.Add(steamID, steamProfile);
+				profile = new SteamUserProfile(steamID);
+				m_profiles.Add(steamID, profile);
 			}
 
-			profile = steamProfile;
-			return true;
+			return profile;
 		}
 
 		public bool IsFriend(PlatformUserID userId)

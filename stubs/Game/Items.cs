@@ -90,7 +90,6 @@ public class ItemDrop : MonoBehaviour
             public Sprite[] m_icons = new Sprite[0];
             public ItemType m_itemType = ItemType.Misc;
             public int m_maxStackSize = 1;
-            public int m_maxQuality = 1;
             public float m_weight = 1f;
             public bool m_teleportable = true;
             public float m_armor;
@@ -223,13 +222,11 @@ public class ObjectDB : MonoBehaviour
     public GameObject GetItemPrefab(string name) => m_items.FirstOrDefault(i => i && i.name == name);
     public GameObject GetItemPrefab(int hash) => m_items.FirstOrDefault(i => i && i.name.GetStableHashCode() == hash);
     public StatusEffect GetStatusEffect(int nameHash) => m_StatusEffects.FirstOrDefault(se => se && se.NameHash() == nameHash);
-    public Recipe GetRecipe(ItemDrop.ItemData item) => m_recipes.FirstOrDefault(r => r.m_item != null && r.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name && r.m_item.name == item.m_dropPrefab?.name);
 }
 
 public class VisEquipment : MonoBehaviour
 {
     public Transform m_rightHand;
-    public Transform m_leftHand;
 
     /// <summary>Puts a copy of the item's prefab on the joint.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -11,7 +11,6 @@ public class Localization
     readonly Dictionary<string, Dictionary<string, string>> m_words = new Dictionary<string, Dictionary<string, string>>();
     string m_language = "English";
 
-    public string GetSelectedLanguage() => m_language;
     public void SetLanguage(string language) => m_language = language;
 
     public void AddWord(string key, string value) => AddWord(key, value, m_language);

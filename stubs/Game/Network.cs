@@ -14,7 +14,6 @@ public struct ZDOID : IEquatable<ZDOID>
     public long UserID { get; }
     public uint ID { get; }
     public ZDOID(long userID, uint id) { UserID = userID; ID = id; }
-    public bool IsNone() => UserID == 0L && ID == 0u;
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(UserID, ID);
@@ -199,7 +198,6 @@ public class ZDO
     public void SetPosition(Vector3 position) => m_position = position;
     public int GetPrefab() => m_prefab;
     public void SetPrefab(int prefab) => m_prefab = prefab;
-    public long GetOwner() => m_owner;
     public void SetOwner(long owner) => m_owner = owner;
     public bool IsOwner() => m_owner == ZNet.GetUID();
     public bool IsValid() => m_valid;
@@ -265,7 +263,6 @@ public class ZNetView : MonoBehaviour
     public bool IsOwner() => IsValid() && m_zdo.IsOwner();
     public void Register(string name, Action<long> f) => m_handlers.Add(name, f);
     public void Register<T, U, V>(string name, Action<long, T, U, V> f) => m_handlers.Add(name, f);
-    public void InvokeRPC(string method, params object[] parameters) => m_handlers.Invoke(ZNet.GetUID(), method.GetStableHashCode(), RpcHandlers.Pack(parameters));
 }
 
 public class ZNetScene : MonoBehaviour

@@ -188,7 +188,6 @@ public class Skills : MonoBehaviour
     {
         public SkillType m_type;
         public float m_level;
-        public float m_accumulator;
     }
 
     readonly Dictionary<SkillType, Skill> m_skillData = new Dictionary<SkillType, Skill>();

@@ -1,5 +1,5 @@
-// Stand-in for the Steamworks API: users, names, avatars, friends and blocked users, the gamepad text keyboard and callbacks,
-// all kept in this process and set up by the host through SteamHost.
+// Stand-in for the Steamworks API: users, names, avatars, friends and blocked users, the gamepad text
+// keyboard and callbacks, all kept in this process and set up by the host through SteamHost.
 using System;
 using System.Collections.Generic;
 using System.Linq;

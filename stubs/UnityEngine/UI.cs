@@ -120,13 +120,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) onClick.Invoke(); }
     }
 
-    public class Toggle : Selectable
-    {
-        public class ToggleEvent : UnityEvent<bool> { }
-        bool m_isOn;
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public bool isOn { get => m_isOn; set { if (m_isOn != value) { m_isOn = value; onValueChanged.Invoke(value); } } }
-    }
+    public class Toggle : Selectable { }
 
     public class Slider : Selectable
     {
@@ -288,8 +282,6 @@ namespace TMPro
             m_isFocused = true;
             caretPosition = m_Text.Length;
         }
-
-        public void DeactivateInputField() => m_isFocused = false;
 
         public virtual void OnSubmit(BaseEventData eventData)
         {
