@@ -162,6 +162,7 @@ namespace Splatform.Steam
 
 		public void Dispose()
 		{
+			SteamProfilePictureUtils.s_avatarLoadedEvent -= OnAvatarLoaded;
 			Utilities.DestroyTextureIfNecessary(ref m_avatar);
 		}
 	}
