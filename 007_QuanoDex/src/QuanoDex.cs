@@ -1251,6 +1251,14 @@ namespace QuanoDex
         [HarmonyPatch]
         public static class Patch_IsNeckItem
         {
+            /// <summary>
+            /// Without Jewelcrafting there is nothing to patch, and Harmony skips the class.
+            /// </summary>
+            private static bool Prepare()
+            {
+                return TargetMethod() != null;
+            }
+
             private static MethodBase TargetMethod()
             {
                 if (!Chainloader.PluginInfos.TryGetValue("org.bepinex.plugins.jewelcrafting", out PluginInfo info))
@@ -1281,6 +1289,11 @@ namespace QuanoDex
         [HarmonyPatch]
         public static class Patch_IsFingerItem
         {
+            private static bool Prepare()
+            {
+                return TargetMethod() != null;
+            }
+
             private static MethodBase TargetMethod()
             {
                 if (!Chainloader.PluginInfos.TryGetValue("org.bepinex.plugins.jewelcrafting", out PluginInfo info))
