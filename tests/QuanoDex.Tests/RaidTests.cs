@@ -130,7 +130,8 @@ public class RaidTests : IDisposable
             m_player.GetInventory().AddItem("TrophyBoar", 1, 1, 0, 0L, "");
             RaidManager.TryStartRaid(altar, "test_trial", trial);
             Host.Frames(2);
-            Assert.Equal("Une épreuve est déjà lancée.", LastMessage);
+            Assert.Equal(new[] { "Une épreuve est déjà lancée.", "Récompenses reçues." }, MessageHud.instance.m_messages.TakeLast(2));
+            Assert.Equal(1, m_player.GetInventory().CountItems("TrophyBoar"));
 
             RunUntil(() => Said("Temps écoulé."), 20f);
             Host.Frames(2);

@@ -426,6 +426,7 @@ namespace QuanoDex.RaidSystem
             if (altarZdo == null)
             {
                 Debug.LogWarning("[ZaltevoRaids] Stop : ZDO autel introuvable.");
+                RefundOffering(ownerId, trialId);
                 return;
             }
 
@@ -433,6 +434,7 @@ namespace QuanoDex.RaidSystem
             if (IsRaidActiveOnServer(altarId, altarZdo))
             {
                 SendMessageToPeer(sender, "Une épreuve est déjà lancée.");
+                RefundOffering(ownerId, trialId);
                 return;
             }
 
@@ -443,6 +445,7 @@ namespace QuanoDex.RaidSystem
             {
                 Debug.LogWarning("[ZaltevoRaids] Stop : épreuve absente ou interdite sur cet autel : " + trialId);
                 SendMessageToPeer(sender, "Cette épreuve n'est pas disponible sur cet autel.");
+                RefundOffering(ownerId, trialId);
                 return;
             }
 
@@ -453,6 +456,7 @@ namespace QuanoDex.RaidSystem
             {
                 Debug.LogWarning("[ZaltevoRaids] Stop : trop de joueurs autour de l'autel.");
                 SendRaidMessageToPeers(new HashSet<long> { sender }, "Trop de joueurs autour de l'autel.");
+                RefundOffering(ownerId, trialId);
                 return;
             }
 
@@ -485,7 +489,23 @@ namespace QuanoDex.RaidSystem
                 ActiveRaids.Remove(altarId);
                 UnregisterSession(altarId.ToString());
                 SendMessageToPeer(sender, "Impossible de lancer l'épreuve.");
+                RefundOffering(ownerId, trialId);
             }
+        }
+
+        // Le client retire l'offrande avant la validation serveur : un refus la lui rend.
+        private static void RefundOffering(long ownerId, string trialId)
+        {
+            if (ZaltevoRaids.Config?.trials == null || !ZaltevoRaids.Config.trials.TryGetValue(trialId, out var trial) ||
+                string.IsNullOrWhiteSpace(trial.requiredItem) || trial.requiredAmount <= 0) return;
+            var offering = new RaidTrialConfig
+            {
+                rewards = new List<RaidRewardConfig>
+                {
+                    new RaidRewardConfig { prefab = trial.requiredItem, amount = trial.requiredAmount }
+                }
+            };
+            RaidRewards.SendRewardsToParticipants(offering, new HashSet<long> { ownerId });
         }
 
         public static void SendRaidMessageToPeers(HashSet<long> peerIds, string message)
