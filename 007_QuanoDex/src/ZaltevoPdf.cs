@@ -29,7 +29,7 @@ namespace QuanoDex
         /// <summary>
         /// Static, so only one cast can run at a time in this process. Every exit path of
         /// CastAndTeleport must set it back to false, or the stone stays refused with the "already
-        /// in use" message.
+        /// in use" message; the local player's next spawn clears it too.
         /// </summary>
         private static bool _isCasting = false;
         private static class PdfCastBar
@@ -128,6 +128,8 @@ namespace QuanoDex
                 if (__instance == null || __instance != Player.m_localPlayer)
                     return;
 
+                // A cast whose player left stopped with it, so a new spawn frees the stone.
+                _isCasting = false;
                 __instance.StartCoroutine(ReapplyCooldownAfterSpawn(__instance));
             }
         }

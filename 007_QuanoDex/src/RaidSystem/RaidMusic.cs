@@ -102,6 +102,7 @@ namespace QuanoDex.RaidSystem
             if (_source != null)
             {
                 _source.Stop();
+                UnityEngine.Object.Destroy(_source.clip);
                 UnityEngine.Object.Destroy(_source.gameObject);
                 _source = null;
             }
