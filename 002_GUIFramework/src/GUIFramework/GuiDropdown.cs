@@ -64,8 +64,8 @@ namespace GUIFramework
                 }
 
                 // Maps the index onto the scrollbar, top to bottom: with 5 items, index 0 gives 1
-                // and index 4 gives 0. With a single item this divides zero by zero.
-                m_scroll.value = 1f - (float)_items.IndexOf(selectedItem) / (float)(_items.Count - 1);
+                // and index 4 gives 0. A single item stays at the top.
+                m_scroll.value = _items.Count > 1 ? 1f - (float)_items.IndexOf(selectedItem) / (float)(_items.Count - 1) : 1f;
             }
         }
     }
