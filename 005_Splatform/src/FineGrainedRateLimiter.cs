@@ -161,9 +161,11 @@ namespace Splatform
                 float gapSize;
                 // Later limits space only the extra actions over the extra time. For example, 5
                 // actions in 1 s followed by 20 actions in 60 s gives a gap of (60-1)/(20-5),
-                // about 3.93 s. When two consecutive limits have equal action counts this divides
-                // by zero. With floats that yields infinity or NaN rather than an exception.
-                if (rateLimitsIndex > 0)
+                // about 3.93 s. When two consecutive limits share their action count or their
+                // period, the limit's own spacing below is used instead.
+                if (rateLimitsIndex > 0 &&
+                    m_rateLimits[rateLimitsIndex].m_period > m_rateLimits[rateLimitsIndex - 1].m_period &&
+                    m_rateLimits[rateLimitsIndex].m_actions > m_rateLimits[rateLimitsIndex - 1].m_actions)
                 {
                     gapSize =
                         (m_rateLimits[rateLimitsIndex].m_period -

@@ -112,7 +112,8 @@ namespace Splatform
         /// <param name="exact">(not default) If true, resize to exactly the requested capacity.</param>
         public void Reserve(uint capacity, bool exact = false)
         {
-            if (exact)
+            // An empty buffer has no size to grow from, so it takes the requested capacity.
+            if (exact || m_ringBuffer.Length == 0)
             {
                 Reallocate(capacity);
             }

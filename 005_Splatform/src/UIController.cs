@@ -15,6 +15,7 @@ namespace Splatform
         /// them.
         /// </summary>
         UIClosedHandler m_closed;
+        readonly object m_closedLock = new object();
 
         /// <summary>
         ///     This event is triggered when a user interface closes. If the user interface is not open when a handler is
@@ -31,16 +32,25 @@ namespace Splatform
             // it at once with false, because the UI is not shown.
             add
             {
-                if (!IsOpen)
+                lock (m_closedLock)
                 {
-                    value?.Invoke(false);
-                }
-                else
-                {
-                    m_closed += value;
+                    if (!IsOpen)
+                    {
+                        value?.Invoke(false);
+                    }
+                    else
+                    {
+                        m_closed += value;
+                    }
                 }
             }
-            remove => m_closed -= value;
+            remove
+            {
+                lock (m_closedLock)
+                {
+                    m_closed -= value;
+                }
+            }
         }
 
         /// <summary>
@@ -63,16 +73,20 @@ namespace Splatform
         {
             // Calling SetClosed twice is harmless. Only the first call after SetOpen notifies
             // anyone.
-            if (!IsOpen)
+            UIClosedHandler copiedHandler;
+            lock (m_closedLock)
             {
-                return;
-            }
+                if (!IsOpen)
+                {
+                    return;
+                }
 
-            IsOpen = false;
-            // The handler list is detached before it is invoked. A handler that re-opens the UI
-            // and subscribes again therefore is not fired by this same close.
-            UIClosedHandler copiedHandler = m_closed;
-            m_closed = null;
+                IsOpen = false;
+                // The handler list is detached before it is invoked. A handler that re-opens the UI
+                // and subscribes again therefore is not fired by this same close.
+                copiedHandler = m_closed;
+                m_closed = null;
+            }
             copiedHandler?.Invoke(shownSuccessfully);
         }
     }
