@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using Jewelcrafting.GemEffects.Glider;
 using UnityEngine;
 
@@ -9,63 +7,61 @@ using UnityEngine;
 /// </summary>
 public static class GroundContactUpdater
 {
-	public static void UpdateGroundContact(Character @this, float dt)
+	public static void UpdateGroundContact(Character character, float dt)
 	{
 		// Runs before the contact check, so it can change the peak air altitude even on frames
 		// spent in the air.
-		DisableFallDamage.Prefix(@this, ref @this.m_maxAirAltitude);
+		DisableFallDamage.Prefix(character, ref character.m_maxAirAltitude);
 
-		if (!@this.m_groundContact)
+		if (!character.m_groundContact)
 		{
 			return;
 		}
-		@this.m_lastGroundCollider = @this.m_lowestContactCollider;
-		@this.m_lastGroundNormal = @this.m_groundContactNormal;
-		@this.m_lastGroundPoint = @this.m_groundContactPoint;
-		@this.m_lastGroundBody = (@this.m_lastGroundCollider ? @this.m_lastGroundCollider.attachedRigidbody : null);
+		character.m_lastGroundCollider = character.m_lowestContactCollider;
+		character.m_lastGroundNormal = character.m_groundContactNormal;
+		character.m_lastGroundPoint = character.m_groundContactPoint;
+		character.m_lastGroundBody = (character.m_lastGroundCollider ? character.m_lastGroundCollider.attachedRigidbody : null);
 		// A non-player standing on a body in its own layer does not keep that body as its ground.
-		if (!@this.IsPlayer() && @this.m_lastGroundBody != null && @this.m_lastGroundBody.gameObject.layer == @this.gameObject.layer)
+		if (!character.IsPlayer() && character.m_lastGroundBody != null && character.m_lastGroundBody.gameObject.layer == character.gameObject.layer)
 		{
-			@this.m_lastGroundCollider = null;
-			@this.m_lastGroundBody = null;
+			character.m_lastGroundCollider = null;
+			character.m_lastGroundBody = null;
 		}
 		// Fall height is the drop from peak altitude; a rise counts as zero.
-		float num = Mathf.Max(0f, @this.m_maxAirAltitude - @this.transform.position.y);
-		if (num > 0.8f && @this.m_onLand != null)
+		float fallHeight = Mathf.Max(0f, character.m_maxAirAltitude - character.transform.position.y);
+		if (fallHeight > 0.8f && character.m_onLand != null)
 		{
-			Vector3 vector = @this.m_lastGroundPoint;
-			if (@this.InLiquid())
+			Vector3 landPoint = character.m_lastGroundPoint;
+			if (character.InLiquid())
 			{
-				vector.y = @this.GetLiquidLevel();
+				landPoint.y = character.GetLiquidLevel();
 			}
-			@this.m_onLand(vector);
+			character.m_onLand(landPoint);
 		}
-		if (@this.IsPlayer() && num > ImpactfulSkills.patches.Jumping.FallDamagePatch.ModifyMinFallHeightForDamageBySkill(@this))
+		if (character.IsPlayer() && fallHeight > ImpactfulSkills.patches.Jumping.FallDamagePatch.ModifyMinFallHeightForDamageBySkill(character))
 		{
 			// 4 units or less gives 0 damage and 20 or more gives 100; a 12-unit fall gives 50.
-			float num2 = Mathf.Clamp01((num - 4f) / 16f) * 100f;
-			@this.m_seman.ModifyFallDamage(num2, ref num2);
-			num2 = ImpactfulSkills.patches.Jumping.FallDamagePatch.ModifyFallDamageBySkill(num2, @this);
-			if (num2 > 0f)
+			float fallDamage = Mathf.Clamp01((fallHeight - 4f) / 16f) * 100f;
+			character.m_seman.ModifyFallDamage(fallDamage, ref fallDamage);
+			fallDamage = ImpactfulSkills.patches.Jumping.FallDamagePatch.ModifyFallDamageBySkill(fallDamage, character);
+			if (fallDamage > 0f)
 			{
 				HitData hitData = new HitData();
-				hitData.m_damage.m_damage = num2;
-				hitData.m_point = @this.m_lastGroundPoint;
-				hitData.m_dir = @this.m_lastGroundNormal;
+				hitData.m_damage.m_damage = fallDamage;
+				hitData.m_point = character.m_lastGroundPoint;
+				hitData.m_dir = character.m_lastGroundNormal;
 				hitData.m_hitType = HitData.HitType.Fall;
-				@this.Damage(hitData);
+				character.Damage(hitData);
 			}
 		}
-		@this.ResetGroundContact();
-		@this.m_lastGroundTouch = 0f;
+		character.ResetGroundContact();
+		character.m_lastGroundTouch = 0f;
 		// Resetting the peak to the current height starts the next fall from here.
-		@this.m_maxAirAltitude = @this.transform.position.y;
-		if (@this.IsPlayer() && Terminal.m_showTests)
+		character.m_maxAirAltitude = character.transform.position.y;
+		if (character.IsPlayer() && Terminal.m_showTests)
 		{
-			Dictionary<string, string> testList = Terminal.m_testList;
-			string text = "Player.CollisionLayer";
 			Collider lastGroundCollider = Player.m_localPlayer.GetLastGroundCollider();
-			testList[text] = (lastGroundCollider != null && lastGroundCollider ? LayerMask.LayerToName(lastGroundCollider.gameObject.layer) : "none");
+			Terminal.m_testList["Player.CollisionLayer"] = (lastGroundCollider ? LayerMask.LayerToName(lastGroundCollider.gameObject.layer) : "none");
 		}
 	}
 }
