@@ -218,7 +218,7 @@ namespace Splatform
                         actionCount += 1;
                     }
 
-                    if (actionCount > (long) m_rateLimits[rateLimitsIndex].m_actions)
+                    if (actionCount > m_rateLimits[rateLimitsIndex].m_actions)
                     {
                         return false;
                     }
@@ -226,7 +226,7 @@ namespace Splatform
                     futureActionsCounter += 1;
                     // The last simulated step lands exactly on the period so the whole window is
                     // covered. After that, time goes past the period and the loop ends.
-                    if (futureActionsCounter == (long) m_rateLimits[rateLimitsIndex].m_actions)
+                    if (futureActionsCounter == m_rateLimits[rateLimitsIndex].m_actions)
                     {
                         time = m_rateLimits[rateLimitsIndex].m_period;
                     }

@@ -12,8 +12,7 @@ namespace Splatform
         /// <returns><c>true</c> if the result was an error.</returns>
         public static bool IsError(this PermissionResult permissionResult)
         {
-            var applicableException = permissionResult.GetCategory();
-            return applicableException == PermissionResult.Error;
+            return permissionResult.GetCategory() == PermissionResult.Error;
         }
 
         /// <summary>

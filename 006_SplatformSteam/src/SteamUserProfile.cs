@@ -49,17 +49,16 @@ namespace Splatform.Steam
 			}
 
 			// Our buffer is flipped, might be better to just properly texture the Unity texture instead of flipping it over though
-			for (uint i = 0; i < height / 2; i++)
+			for (uint row = 0; row < height / 2; row++)
 			{
-				// This loop walks bytes within one row, four per pixel, so it runs to width * 4
-				// even though it is named y.
-				for (uint y = 0; y < width * 4; y++)
+				// This loop walks bytes within one row, four per pixel, so it runs to width * 4.
+				for (uint rowByte = 0; rowByte < width * 4; rowByte++)
 				{
-					uint index = (y + (i * width * 4));
+					uint index = (rowByte + (row * width * 4));
 					// Rows are swapped top-to-bottom because the image arrives top row first while
 					// Unity textures expect the bottom row first. Example: with height 64, row 0
 					// swaps with row 63; an odd middle row stays put.
-					uint flipIndex = (y + ((height - i - 1) * width * 4));
+					uint flipIndex = (rowByte + ((height - row - 1) * width * 4));
 					byte temp = rgba[index];
 					rgba[index] = rgba[flipIndex];
 					rgba[flipIndex] = temp;

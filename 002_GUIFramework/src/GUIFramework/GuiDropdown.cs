@@ -58,14 +58,14 @@ namespace GUIFramework
                   (ZInput.GetKey(KeyCode.W) || ZInput.GetKey(KeyCode.A) || ZInput.GetKey(KeyCode.S) || ZInput.GetKey(KeyCode.D) ||
                   ZInput.GetKey(KeyCode.UpArrow) || ZInput.GetKey(KeyCode.DownArrow) || ZInput.GetKey(KeyCode.LeftArrow) || ZInput.GetKey(KeyCode.RightArrow)))
             {
-                var selectedItem = _items.ToList().Find(item => item.gameObject == UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+                var selectedItem = _items.Find(item => item.gameObject == UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
                 if (selectedItem == null) {
                     return;
                 }
 
                 // Maps the index onto the scrollbar, top to bottom: with 5 items, index 0 gives 1
                 // and index 4 gives 0. A single item stays at the top.
-                m_scroll.value = _items.Count > 1 ? 1f - (float)_items.IndexOf(selectedItem) / (float)(_items.Count - 1) : 1f;
+                m_scroll.value = _items.Count > 1 ? 1f - (float)_items.IndexOf(selectedItem) / (_items.Count - 1) : 1f;
             }
         }
     }
