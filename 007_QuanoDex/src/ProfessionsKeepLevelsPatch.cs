@@ -265,7 +265,7 @@ namespace QuanoDex
             if (remaining > 0)
             {
                 var formattedTime = _getHumanFriendlyTimeMethod.Invoke(null, new object[] { remaining });
-                Player.m_localPlayer.Message(MessageHud.MessageType.Center, "You can change your profession in " + (string)formattedTime + ".");
+                Player.m_localPlayer.Message(MessageHud.MessageType.Center, "You can change your profession in " + formattedTime + ".");
                 return false;
             }
 

@@ -581,11 +581,11 @@ namespace QuanoDex
             string displayName, string simpleName, string advancedName, string perfectName)
         {
             var description = "Une gemme pouvant être sertie dans une pièce d'équipement.";
-            var article = $"{displayName.ToLowerInvariant()}";
+            var lowerName = displayName.ToLowerInvariant();
             // French elision: names starting with a vowel, y or h take "d'". Example: "ambre" →
             // "d'ambre", "malachite" → "de malachite". An empty display name would throw on
-            // article[0].
-            var definiteOf = "aeiouyh".IndexOf(article[0]) >= 0 ? $"d'{article}" : $"de {article}";
+            // lowerName[0].
+            var definiteOf = "aeiouyh".IndexOf(lowerName[0]) >= 0 ? $"d'{lowerName}" : $"de {lowerName}";
 
             translations[$"jc_merged_gemstone_{key}"] = displayName;
             translations[$"jc_shattered_{key}_crystal"] = $"Éclat {definiteOf}";

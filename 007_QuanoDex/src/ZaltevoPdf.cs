@@ -510,12 +510,8 @@ Jotunn.Logger.LogInfo(
     $"PDF SFX loaded = {_castAudioClip != null}");
     // These registered prototypes carry the full durations. The effects actually shown are fresh
     // instances built in ApplyCooldownStatusEffect, using the same names.
-    CustomStatusEffect CooldownSe = new CustomStatusEffect(_pdfSimpleCooldownSe, false);
-
-    CustomStatusEffect ZaltevoCooldownSe = new CustomStatusEffect(_pdfZaltevoCooldownSe, false);
-
-    ItemManager.Instance.AddStatusEffect(CooldownSe);
-    ItemManager.Instance.AddStatusEffect(ZaltevoCooldownSe);
+    ItemManager.Instance.AddStatusEffect(new CustomStatusEffect(_pdfSimpleCooldownSe, false));
+    ItemManager.Instance.AddStatusEffect(new CustomStatusEffect(_pdfZaltevoCooldownSe, false));
 }
 private static StatusEffect CreateCooldownSe(
     string name,

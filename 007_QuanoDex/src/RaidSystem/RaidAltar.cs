@@ -76,7 +76,7 @@ namespace QuanoDex.RaidSystem
             string prefabName = GetPrefabName();
 
             if (string.IsNullOrWhiteSpace(prefabName))
-                return "$piece_zaltevo_raids_raven_altar";
+                return "$piece_" + ZaltevoRaids.RavenAltarPrefabName;
 
             return "$piece_" + prefabName;
         }

@@ -143,11 +143,11 @@ trials:
                 config.altars = new System.Collections.Generic.Dictionary<string, RaidAltarConfig>();
 
             // The raven altar is the template. Without it, no built-in altar is added.
-            if (!config.altars.TryGetValue("zaltevo_raids_raven_altar", out RaidAltarConfig fallback))
+            if (!config.altars.TryGetValue(ZaltevoRaids.RavenAltarPrefabName, out RaidAltarConfig fallback))
                 return;
 
-            AddBuiltInAltarIfMissing(config, "zaltevo_raids_dragon_altar", "Autel du Dragon", fallback);
-            AddBuiltInAltarIfMissing(config, "zaltevo_raids_viking_altar", "Autel Viking", fallback);
+            AddBuiltInAltarIfMissing(config, ZaltevoRaids.DragonAltarPrefabName, "Autel du Dragon", fallback);
+            AddBuiltInAltarIfMissing(config, ZaltevoRaids.VikingAltarPrefabName, "Autel Viking", fallback);
         }
 
         private static void AddBuiltInAltarIfMissing(RaidConfigRoot config, string prefabName, string displayName, RaidAltarConfig fallback)

@@ -198,7 +198,6 @@ namespace QuanoDex.RaidSystem
             if (altarZdo == null)
             {
                 Debug.LogWarning("[ZaltevoRaids] Requête UI : ZDO de l'autel introuvable.");
-                altarConfig = null;
                 allowed = new List<KeyValuePair<string, RaidTrialConfig>>();
             }
             else

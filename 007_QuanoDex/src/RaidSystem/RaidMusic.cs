@@ -220,12 +220,12 @@ namespace QuanoDex.RaidSystem
             if (_source != null)
                 UnityEngine.Object.Destroy(_source.gameObject);
 
-            GameObject obj = new GameObject("ZaltevoRaidMusic");
+            GameObject musicObject = new GameObject("ZaltevoRaidMusic");
             // The object survives scene changes. The spatialBlend of 0 below plays the clip as 2D
             // sound that is not attenuated by distance.
-            UnityEngine.Object.DontDestroyOnLoad(obj);
+            UnityEngine.Object.DontDestroyOnLoad(musicObject);
 
-            _source = obj.AddComponent<AudioSource>();
+            _source = musicObject.AddComponent<AudioSource>();
             _source.clip = clip;
             _source.loop = loop;
             _source.volume = Mathf.Clamp01(volume);

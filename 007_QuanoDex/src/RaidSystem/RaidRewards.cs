@@ -86,8 +86,8 @@ namespace QuanoDex.RaidSystem
 
                 // An unknown prefab is skipped only after its name and amount have been read,
                 // which keeps the reader aligned for the next entry.
-                GameObject obj = ObjectDB.instance.GetItemPrefab(prefab);
-                ItemDrop itemDrop = obj?.GetComponent<ItemDrop>();
+                GameObject itemPrefab = ObjectDB.instance.GetItemPrefab(prefab);
+                ItemDrop itemDrop = itemPrefab?.GetComponent<ItemDrop>();
 
                 if (itemDrop == null)
                 {
@@ -104,7 +104,7 @@ namespace QuanoDex.RaidSystem
                 {
                     // Inventaire plein, on dépose au sol.
                     Vector3 drop = Player.m_localPlayer.transform.position + Player.m_localPlayer.transform.forward + Vector3.up;
-                    GameObject spawned = UnityEngine.Object.Instantiate(obj, drop, Quaternion.identity);
+                    GameObject spawned = UnityEngine.Object.Instantiate(itemPrefab, drop, Quaternion.identity);
                     spawned.GetComponent<ItemDrop>().m_itemData.m_stack = amount;
                 }
             }

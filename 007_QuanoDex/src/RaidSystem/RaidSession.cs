@@ -416,14 +416,14 @@ namespace QuanoDex.RaidSystem
                 return;
             }
 
-            int removedId = _spawnedMobZdos.FindIndex(
+            int removedIndex = _spawnedMobZdos.FindIndex(
                 (ZDOID id) => id.ToString() == mobId);
 
             // Unknown IDs and repeats of an already accepted death are ignored.
-            if (removedId < 0 || !_deadMobIds.Add(mobId))
+            if (removedIndex < 0 || !_deadMobIds.Add(mobId))
                 return;
 
-            _spawnedMobZdos.RemoveAt(removedId);
+            _spawnedMobZdos.RemoveAt(removedIndex);
             _spawnedMobs.RemoveAll(mob =>
             {
                 ZNetView mobView = GetNView(mob);
